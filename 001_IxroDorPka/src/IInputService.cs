@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace IxroDor.Pka {
+  internal interface IInputService {
+    Vector2 GetPosition();
+  }
+}

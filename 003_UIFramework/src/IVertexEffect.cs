@@ -1,0 +1,9 @@
+using UnityEngine.UI;
+
+namespace UIFramework
+{
+	public interface IVertexEffect
+	{
+		void ModifyMesh( VertexHelper vh );
+	}
+}

@@ -1,0 +1,9 @@
+namespace UIFramework
+{
+	public enum UIBrushId
+	{
+		None,
+		Sprite,
+		Texture
+	}
+}

@@ -1,0 +1,11 @@
+namespace UIFramework
+{
+	[System.Serializable]
+	public enum UIDataBindId
+	{
+		None,
+		Variable,
+		Resource,
+		Script
+	}
+}

@@ -1,0 +1,10 @@
+namespace UIFramework
+{
+    [System.Serializable]
+    public enum UIDragAxisId
+    {
+        Both,
+        X,
+        Y
+    }
+}

@@ -1,0 +1,8 @@
+namespace UIFramework
+{
+	public enum UIGradientDirection
+	{
+		Vertical,
+		Horizontal
+	}
+}

@@ -1,0 +1,12 @@
+namespace UIFramework
+{
+	[System.Serializable]
+	public enum UIHorizontaAlignmentId
+	{
+		Left,
+		Middle,
+		Right,
+		Stretch,
+		Custom
+	}
+}

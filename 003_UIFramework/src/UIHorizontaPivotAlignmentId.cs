@@ -1,0 +1,11 @@
+namespace UIFramework
+{
+	[System.Serializable]
+	public enum UIHorizontaPivotAlignmentId
+	{
+		Left,
+		Middle,
+		Right,
+		Custom
+	}
+}

@@ -1,0 +1,9 @@
+namespace UIFramework
+{
+	[System.Serializable]
+	public enum UIHorizontalWrap
+	{
+		Wrap,
+		Overflow
+	}
+}

@@ -1,0 +1,9 @@
+namespace UIFramework
+{
+	public enum UIImageTransitionId
+    {
+		None,
+        Disolve,
+        CircleReveal
+	}
+}

@@ -1,0 +1,10 @@
+namespace UIFramework
+{
+	[System.Serializable]
+    public enum UIMaskType
+    {
+        None,
+        Rectangle,
+        Image
+    }
+}

@@ -1,0 +1,9 @@
+namespace UIFramework
+{
+	public enum UIMaterialEffectId
+	{
+		None,
+		Custom,
+		Grayscale		
+	}
+}

@@ -1,0 +1,9 @@
+namespace UIFramework
+{
+	public enum UIMouseLocationId
+	{
+		Inside,
+		Outside,
+		Either
+	}
+}

@@ -1,0 +1,11 @@
+namespace UIFramework
+{
+	[System.Serializable]
+	public enum UISortingId
+	{
+		None,
+		Vertical,
+		Horizontal,
+		Grid
+	}
+}

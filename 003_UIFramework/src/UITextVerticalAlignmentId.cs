@@ -1,0 +1,13 @@
+using System;
+using UnityEngine;
+
+namespace UIFramework
+{
+	[Serializable]
+	public enum UITextVerticalAlignmentId
+	{
+		Top,
+		Middle,
+		Bottom
+	}
+}

@@ -1,0 +1,39 @@
+namespace UIFramework
+{
+	[System.Serializable]
+	public enum UITransitionTypeId
+	{
+		Linear,
+		CubicEaseIn,
+		CubicEaseOut,
+		CubicEaseInOut,
+		QuadraticEaseIn,
+		QuadraticEaseOut,
+		QuadraticEaseInOut,
+		QuarticEaseIn,
+		QuarticEaseOut,
+		QuarticEaseInOut,
+		QuinticEaseIn,
+		QuinticEaseOut,
+		QuinticEaseInOut,
+		ElasticEaseIn,
+		ElasticEaseOut,
+		ElasticEaseInOut,
+		BounceEaseInOut,
+		BounceEaseOut,
+		BounceEaseIn,
+		SineEaseIn,
+		SineEaseOut,
+		SineEaseInOut,
+		CircularEaseIn,
+		CircularEaseOut,
+		CircularEaseInOut,
+		ExpotentialEaseIn,
+		ExpotentialEaseOut,
+		ExpotentialEaseInOut,
+		BackEaseIn,
+		BackEaseOut,
+		BackEaseInOut,
+		Count
+	}
+}

@@ -1,0 +1,11 @@
+namespace UIFramework
+{
+	[System.Serializable]
+	public enum UIVerticalPivotAlignmentId
+	{
+		Top,
+		Middle,
+		Bottom,
+		Custom
+	}
+}

@@ -1,0 +1,11 @@
+namespace UIFramework
+{	
+	/// <summary>
+	///    Visibility options for a control
+	/// </summary>
+	public enum UIVisibility
+	{
+		Visible,
+		Hidden,		
+	}
+}
