@@ -3,6 +3,7 @@ namespace UIFramework
 	public enum UIBrushId
 	{
 		None,
+		SolidColor = None,
 		Sprite,
 		Texture
 	}

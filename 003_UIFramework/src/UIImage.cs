@@ -94,7 +94,7 @@ namespace UIFramework {
             if (imageType == UIBrushId.Sprite) {
                 if (curImage != null) {
                     curImage.sprite = sprite;
-                    curImage.type = spriteType;
+                    curImage.type = (Image.Type)spriteType;
                     curImage.fillCenter = true;
                 } else {
                     Debug.LogWarning("Attempting to set raw texture on a sprite");

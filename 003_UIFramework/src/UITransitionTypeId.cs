@@ -34,6 +34,7 @@ namespace UIFramework
 		BackEaseIn,
 		BackEaseOut,
 		BackEaseInOut,
-		Count
+		Count,
+		Exponential = ExpotentialEaseOut
 	}
 }

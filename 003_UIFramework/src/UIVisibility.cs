@@ -7,5 +7,6 @@ namespace UIFramework
 	{
 		Visible,
 		Hidden,		
+		HiddenController = Hidden,
 	}
 }
