@@ -102,6 +102,11 @@ namespace UnityEngine
         // Forgets every object, scene, coroutine and setting: a new start.
         public static void Reset()
         {
+            foreach (Component c in components)
+            {
+                c.destroyed = true;
+                c.gameObject.destroyed = true;
+            }
             roots.Clear();
             kept.Clear();
             components.Clear();
