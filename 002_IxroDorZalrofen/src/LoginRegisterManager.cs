@@ -82,6 +82,8 @@ namespace IxroDor.Zalrofen
 
 		public GameObject AppVersionText;
 
+		public string SignInServerAddress = "https://live.trainingportal.example";
+
 		void Awake()
 		{
 			if(!string.IsNullOrEmpty(PlayerPrefs.GetString("user")))
@@ -277,7 +279,7 @@ namespace IxroDor.Zalrofen
 
 			form.AddField("email", ResetPassword_EmailField.GetComponent<InputField>().text);
 
-			UnityWebRequest www = UnityWebRequest.Post("https://live.trainingportal.example/api/user/password/reset", form);
+			UnityWebRequest www = UnityWebRequest.Post(SignInServerAddress + "/api/user/password/reset", form);
 
 			yield return new WaitForSeconds(0.6f);
 
@@ -317,7 +319,7 @@ namespace IxroDor.Zalrofen
 			form.AddField("email", LoginEmailAdressUIField.GetComponent<InputField>().text);
 			form.AddField("password", LoginPasswordAdressUIField.GetComponent<InputField>().text);
 
-			UnityWebRequest www = UnityWebRequest.Post("https://live.trainingportal.example/bff/ixrodor/user/login", form);
+			UnityWebRequest www = UnityWebRequest.Post(SignInServerAddress + "/bff/ixrodor/user/login", form);
 
 			yield return www.Send();
 
@@ -381,7 +383,7 @@ namespace IxroDor.Zalrofen
 			form.AddField("email", CreateAccount_EmailAdressUIField.GetComponent<InputField>().text);
 			form.AddField("password", CreateAccount_PasswordAdressUIField.GetComponent<InputField>().text);
 
-			UnityWebRequest www = UnityWebRequest.Post("https://live.trainingportal.example/api/v3/users", form);
+			UnityWebRequest www = UnityWebRequest.Post(SignInServerAddress + "/api/v3/users", form);
 
 			yield return www.Send();
 
