@@ -18,6 +18,7 @@ namespace IxroDor.Player
     {
         public static readonly Dictionary<string, Action<Session>> Programs = new Dictionary<string, Action<Session>>
         {
+            { "zalrofen", ZalrofenScene.Start },
         };
 
         // The options given after the program's name, "--name value" or a bare "--flag".
@@ -80,7 +81,7 @@ namespace IxroDor.Player
                     Type(words[1], string.Join(" ", words.Skip(2)));
                     break;
                 case "drag":
-                    Drag(Find(words[1]), new Vector2(Number(words[2]), Number(words[3])));
+                    Drag(Find(words[1]), words.Length == 3 ? ScreenPoint(Find(words[2])) : new Vector2(Number(words[2]), Number(words[3])));
                     break;
                 case "touch":
                     Touch(new Vector2(Number(words[1]), Number(words[2])));

@@ -51,7 +51,7 @@ namespace IxroDor.Zalrofen
         public abstract void Reset();
         public virtual void Finish() { }
 
-        public abstract void OnStepActionPerformed(OpStepActionId id, System.Object data);
+        public abstract void OnStepActionPerformed(OpStepActionId id, System.Object data = null);
         public virtual GameObject[] GetImplantMovers() { return null; }
         public abstract GameObject[] GetAnchorsForTibia();
         public abstract GameObject[] GetAnchorsForFemur();
@@ -63,7 +63,7 @@ namespace IxroDor.Zalrofen
             AnchorManagementRef.SetVisualAnchorFrom3D(femurObject.transform.position, ViewModeId.Coronal, AnchorDragger.AnchorId.Femur);
             AnchorManagementRef.SetVisualAnchorFrom3D(tibiaObject.transform.position, ViewModeId.Coronal, AnchorDragger.AnchorId.Tibia);
 
-            if (AppStartupRef.ActiveMode == OperationMode.StandardMode || AppStartupRef.ActiveMode == OperationMode.PreOpTestMode)
+            if (AppStartupRef.ActiveMode == OperationMode.PreOp || AppStartupRef.ActiveMode == OperationMode.PreOpTestMode)
             {
                 tibiaObject = ModelDataRef.MoveImplantTibia[1].transform.parent.gameObject;
                 femurObject = ModelDataRef.MoveImplantFemur[1].transform.parent.gameObject;

@@ -655,7 +655,7 @@ namespace IxroDor.Zalrofen
 
                     if (buttonEnable != null)
                     {
-                        IntraOpUIRef.DisableAllMainInteractionButtonsExcept(buttonEnable);
+                        IntraOpUIRef.DisableAllMainInteractionButtonsExcept(new[] { buttonEnable });
 
                         buttonEnable.GetComponent<UITransitionManager>().TransitionTo("Normal");
                     }

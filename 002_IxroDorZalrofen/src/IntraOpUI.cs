@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine.UI;
 using System.Xml.Serialization;
 using UIFramework;
-using IxroDor.UnityExtras;
 
 namespace IxroDor.Zalrofen
 {

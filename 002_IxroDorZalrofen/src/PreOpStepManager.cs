@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using IxroDor.Context;
 using UIFramework;
 using UnityEngine;
 

@@ -140,14 +140,30 @@ namespace UnityEngine
         public static int width { get; set; }
         public static int height { get; set; }
         public static float dpi { get; set; }
-        public static ScreenOrientation orientation { get; set; }
+        static ScreenOrientation orientationValue;
+
+        // A device turned to a fixed orientation swaps its sides when they do not fit it.
+        public static ScreenOrientation orientation
+        {
+            get { return orientationValue; }
+            set
+            {
+                orientationValue = value;
+                bool portrait = value == ScreenOrientation.Portrait || value == ScreenOrientation.PortraitUpsideDown;
+                bool landscape = value == ScreenOrientation.LandscapeLeft || value == ScreenOrientation.LandscapeRight;
+                if (portrait && width > height || landscape && height > width)
+                {
+                    (width, height) = (height, width);
+                }
+            }
+        }
 
         internal static void Reset()
         {
             width = 1920;
             height = 1080;
             dpi = 160f;
-            orientation = ScreenOrientation.LandscapeLeft;
+            orientationValue = ScreenOrientation.LandscapeLeft;
         }
     }
 

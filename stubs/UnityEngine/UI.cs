@@ -162,6 +162,45 @@ namespace UnityEngine.EventSystems
         public GameObject pointerDrag { get; set; }
         public GameObject pointerPress { get; set; }
     }
+
+    public enum EventTriggerType { Drag = 5, BeginDrag = 13, EndDrag = 14 }
+
+    // Unity's EventTrigger: the pointer events the object hears go to the callbacks the scene wired for them.
+    public class EventTrigger : MonoBehaviour
+    {
+        public class TriggerEvent : UnityEngine.Events.UnityEvent<BaseEventData> { }
+
+        public class Entry
+        {
+            public EventTriggerType eventID;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        public List<Entry> triggers = new List<Entry>();
+
+        void Execute(EventTriggerType id, BaseEventData eventData)
+        {
+            foreach (Entry entry in triggers.Where(t => t.eventID == id))
+            {
+                entry.callback.Invoke(eventData);
+            }
+        }
+
+        public virtual void OnBeginDrag(PointerEventData eventData)
+        {
+            Execute(EventTriggerType.BeginDrag, eventData);
+        }
+
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            Execute(EventTriggerType.Drag, eventData);
+        }
+
+        public virtual void OnEndDrag(PointerEventData eventData)
+        {
+            Execute(EventTriggerType.EndDrag, eventData);
+        }
+    }
 }
 
 namespace UnityEngine.UI
