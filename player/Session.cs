@@ -129,7 +129,7 @@ namespace IxroDor.Player
         {
             GameObject go = Find(name);
             var selectable = go.GetComponent<Selectable>();
-            if (selectable == null || !selectable.IsInteractable())
+            if (selectable == null || !selectable.IsInteractable() || go.GetComponent<UIStateManager>()?.ActiveState == "Disabled")
             {
                 throw new InvalidOperationException(name + " is not a button that can be pressed now");
             }

@@ -9,9 +9,13 @@ namespace IxroDor.Player
     // and reset password screens, and the message box.
     public static class ZalrofenLogin
     {
+        // Where the sign-in calls go: the sign-in stand-in on this machine (option --signin ADDRESS).
+        public static string SignInAddress = "http://127.0.0.1:5080";
+
         public static GameObject Build(ZalrofenShell s, Transform select, Transform screens)
         {
             LoginRegisterManager login = Add<LoginRegisterManager>(s.Managers, "LoginRegisterManager");
+            login.SignInServerAddress = SignInAddress;
             MessageBox box = login.MessageBoxRef = Add<MessageBox>(s.Managers, "MessageBox");
             box.RootUI = Panel("MessageBox", screens, "Hidden", "Visible");
             box.TitleText = Tmp("MessageTitle", box.RootUI.transform, "");

@@ -51,6 +51,7 @@ namespace IxroDor.Player
 
         public static void Start(Session session)
         {
+            ZalrofenLogin.SignInAddress = session.Options.TryGetValue("signin", out string signIn) ? signIn : "http://127.0.0.1:5080";
             PlayerLoop.Scenes[BootScene] = () => new GameObject("BootApp").AddComponent<BootApp>().CheckForTabletVersionAtBoot = true;
             PlayerLoop.Scenes["MainScene"] = () => Build(DeviceModeId.Phone);
             PlayerLoop.Scenes["S8Scene"] = () => Build(DeviceModeId.Phone);

@@ -12,17 +12,17 @@ namespace IxroDor.Tests
     // Zalrofen driven through its scenes as a user does: boot, splash, mode select, the four modes, anchors, sizes.
     public class ZalrofenTests
     {
-        static Session Start(float width, float height, float dpi, params string[] more)
+        internal static Session Start(float width, float height, float dpi, params string[] more)
         {
             return new Session("zalrofen", new[] { "--width", width.ToString(), "--height", height.ToString(), "--dpi", dpi.ToString() }.Concat(more).ToArray());
         }
 
-        static Session Phone(params string[] more)
+        internal static Session Phone(params string[] more)
         {
             return Start(1080, 1920, 440, more);
         }
 
-        static void Run(Session s, params string[] commands)
+        internal static void Run(Session s, params string[] commands)
         {
             foreach (string command in commands)
             {
@@ -31,22 +31,22 @@ namespace IxroDor.Tests
             }
         }
 
-        static GameObject Any(string name)
+        internal static GameObject Any(string name)
         {
             return PlayerLoop.AllObjects(true).First(g => g.name == name);
         }
 
-        static string State(string name)
+        internal static string State(string name)
         {
             return Any(name).GetComponent<UIStateManager>().ActiveState;
         }
 
-        static string Text(string name)
+        internal static string Text(string name)
         {
             return Any(name).GetComponent<TMPro.TMP_Text>().text;
         }
 
-        static bool Shown(string name)
+        internal static bool Shown(string name)
         {
             return Any(name).activeInHierarchy;
         }
