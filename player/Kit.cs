@@ -45,7 +45,7 @@ namespace IxroDor.Player
             Button button = go.AddComponent<Button>();
             if (onClick != null)
             {
-                button.onClick.AddListener(() => onClick());
+                button.onClick.AddPersistentListener(() => onClick());
             }
             return button;
         }

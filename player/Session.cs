@@ -18,6 +18,7 @@ namespace IxroDor.Player
     {
         public static readonly Dictionary<string, Action<Session>> Programs = new Dictionary<string, Action<Session>>
         {
+            { "pka", PkaScene.Start },
         };
 
         // The options given after the program's name, "--name value" or a bare "--flag".
@@ -163,10 +164,10 @@ namespace IxroDor.Player
             field.onEndEdit.Invoke(text);
         }
 
-        // Where an object is on the screen: UI objects stand on the screen-space canvas, others are seen by the main camera.
+        // Where an object is on the screen: UI objects stand on a screen-space canvas, others (and a camera's canvas) are seen by the main camera.
         static Vector2 ScreenPoint(GameObject go)
         {
-            if (go.transform is RectTransform || Camera.main == null)
+            if (go.transform is RectTransform && go.GetComponentInParent<Canvas>()?.renderMode != RenderMode.ScreenSpaceCamera || Camera.main == null)
             {
                 return go.transform.position;
             }

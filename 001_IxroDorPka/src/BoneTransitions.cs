@@ -48,7 +48,7 @@ namespace IxroDor.Pka
 
         private List<Image> GetImages(string name)
         {
-            return (Bones.Descendants().First(b => b.name.Equals(name))).GetComponentsInChildren<Image>().ToList();
+            return (Bones.Descendants().First(b => b.name.Equals(name))).GetComponentsInChildren<Image>(true).ToList();
         }
 
         public void NavigationButtonPressed()

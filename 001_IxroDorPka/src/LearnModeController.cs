@@ -199,8 +199,8 @@ namespace IxroDor.Pka
             _currentStep = Mathf.Clamp(_currentStep, 3, 21);
             if (_currentStep == 3)
             {
-                SetupSlide();
                 slideView.gameObject.SetActive(true);
+                SetupSlide();
             }
             else
             {

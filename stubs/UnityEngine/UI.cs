@@ -37,12 +37,18 @@ namespace UnityEngine
         }
     }
 
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
     // A root canvas covers the screen: its rect is the screen divided by the scale factor, its origin the screen's centre,
-    // so the world position of anything on it is its point on the screen in pixels.
+    // so the world position of anything on it is its point on the screen in pixels. A camera's canvas (ScreenSpaceCamera)
+    // covers the camera's view instead, planeDistance in front of it.
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public float scaleFactor { get; set; } = 1f;
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
+        public float planeDistance { get; set; } = 100f;
 
         internal static void LayoutAll()
         {
@@ -59,6 +65,14 @@ namespace UnityEngine
                     rect.sizeDelta = new Vector2(Screen.width, Screen.height) / canvas.scaleFactor;
                     rect.localScale = new Vector3(canvas.scaleFactor, canvas.scaleFactor, canvas.scaleFactor);
                     rect.localPosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+                    Camera camera = canvas.worldCamera;
+                    if (canvas.renderMode == RenderMode.ScreenSpaceCamera && camera != null)
+                    {
+                        float viewHeight = camera.orthographic ? 2f * camera.orthographicSize : 2f * canvas.planeDistance * Mathf.Tan(camera.fieldOfView * Mathf.Deg2Rad / 2f);
+                        rect.localScale = Vector3.one * (viewHeight / rect.sizeDelta.y);
+                        rect.rotation = camera.transform.rotation;
+                        rect.position = camera.transform.position + camera.transform.forward * canvas.planeDistance;
+                    }
                 }
             }
         }
@@ -75,9 +89,17 @@ namespace UnityEngine.Events
         public abstract void RemoveAllListeners();
     }
 
+    // The calls wired in the scene (persistent) are copied with the object that holds the event; AddListener's are not.
+    [Serializable]
     public class UnityEvent : UnityEventBase
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
+        List<UnityAction> persistentCalls = new List<UnityAction>();
+
+        public void AddPersistentListener(UnityAction call)
+        {
+            persistentCalls.Add(call);
+        }
 
         public void AddListener(UnityAction call)
         {
@@ -96,7 +118,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            foreach (UnityAction call in listeners.ToList())
+            foreach (UnityAction call in persistentCalls.Concat(listeners).ToList())
             {
                 call();
             }
@@ -147,6 +169,29 @@ namespace UnityEngine.EventSystems
     {
         public BaseEventData(EventSystem eventSystem)
         {
+        }
+    }
+
+    public enum EventTriggerType { Drag = 5 }
+
+    // Calls wired in the scene to an object's pointer events (only the drag is used).
+    public class EventTrigger : MonoBehaviour
+    {
+        public class TriggerEvent : UnityEvent<BaseEventData>
+        {
+        }
+
+        public class Entry
+        {
+            public EventTriggerType eventID;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        public List<Entry> triggers { get; set; } = new List<Entry>();
+
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            triggers.Where(t => t.eventID == EventTriggerType.Drag).ToList().ForEach(t => t.callback.Invoke(eventData));
         }
     }
 
@@ -262,6 +307,7 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
+        [Serializable]
         public class ButtonClickedEvent : UnityEvent
         {
         }

@@ -1,0 +1,46 @@
+using UnityEngine;
+
+namespace IxroDor.Pka
+{
+    // The marker under the graph's bars: steps through the active set's angles and stops at either end.
+    public class GraphMarker : MonoBehaviour
+    {
+        [SerializeField]
+        private GraphPoints _graphPoints;
+        [SerializeField]
+        private float _firstBarX;
+        [SerializeField]
+        private float _barSpacing;
+
+        private int _inSetIndex;
+
+        public void MoveToNext()
+        {
+            if (_graphPoints.GetAngleIndexFromInSetIndex(_inSetIndex + 1) != -1)
+            {
+                _inSetIndex++;
+            }
+            Place();
+        }
+
+        public void MoveToPrevious()
+        {
+            if (_inSetIndex > 0)
+            {
+                _inSetIndex--;
+            }
+            Place();
+        }
+
+        public int CurrentFlexionAngle()
+        {
+            return _graphPoints.GetAngleVal(_graphPoints.GetAngleIndexFromInSetIndex(_inSetIndex));
+        }
+
+        private void Place()
+        {
+            var rectTransform = (RectTransform)transform;
+            rectTransform.anchoredPosition = new Vector2(_firstBarX + _inSetIndex * _barSpacing, rectTransform.anchoredPosition.y);
+        }
+    }
+}

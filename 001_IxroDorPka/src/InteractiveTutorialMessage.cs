@@ -1,0 +1,6 @@
+namespace IxroDor.Pka
+{
+    public class InteractiveTutorialMessage : TutorialMessage
+    {
+    }
+}
