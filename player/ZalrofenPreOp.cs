@@ -1,5 +1,6 @@
 using System.Linq;
 using IxroDor.Zalrofen;
+using UIFramework;
 using UnityEngine;
 using static IxroDor.Player.ZalrofenScene;
 
@@ -26,6 +27,7 @@ namespace IxroDor.Player
             preop.ModelData = model;
             preop.FemurRotationLimits = Asset<LimitationData>("FemurRotationLimits");
             preop.TibiaRotationLimits = Asset<LimitationData>("TibiaRotationLimits");
+            preop.MovementAmountPerKeypadStroke = 0.00005f;
             preop.FemurImplantSizeBox = Panel("FemurImplantSizeBox", ui.transform, ButtonStates);
             preop.FemurImplantSize = Tmp("FemurImplantSize", preop.FemurImplantSizeBox.transform, "4");
             preop.ButtonFemurSizeMinus = Press("ButtonFemurSizeMinus", preop.FemurImplantSizeBox.transform, preop.OnChangeFemurImplantSizeDown, "-");
@@ -44,12 +46,21 @@ namespace IxroDor.Player
             preop.TibiaAngle = Tmp("TibiaAngle", preop.TibiaUIBoxes[0].transform, "0");
             if (s.Device == DeviceModeId.Tablet)
             {
-                preop.IPAD_Femur_CoronalKeypad = Keypad("IPAD_Femur_CoronalKeypad", ui.transform);
-                preop.IPAD_Femur_TransverseKeypad = Keypad("IPAD_Femur_TransverseKeypad", ui.transform);
-                preop.IPAD_Femur_SaggitalKeypad = Keypad("IPAD_Femur_SaggitalKeypad", ui.transform);
-                preop.IPAD_Tibia_CoronalKeypad = Keypad("IPAD_Tibia_CoronalKeypad", ui.transform);
-                preop.IPAD_Tibia_TransverseKeypad = Keypad("IPAD_Tibia_TransverseKeypad", ui.transform);
-                preop.IPAD_Tibia_SaggitalKeypad = Keypad("IPAD_Tibia_SaggitalKeypad", ui.transform);
+                preop.IPAD_Femur_CoronalKeypad = Keypad("IPAD_Femur_CoronalKeypad", ui.transform, preop);
+                preop.IPAD_Femur_TransverseKeypad = Keypad("IPAD_Femur_TransverseKeypad", ui.transform, preop);
+                preop.IPAD_Femur_SaggitalKeypad = Keypad("IPAD_Femur_SaggitalKeypad", ui.transform, preop);
+                preop.IPAD_Tibia_CoronalKeypad = Keypad("IPAD_Tibia_CoronalKeypad", ui.transform, preop);
+                preop.IPAD_Tibia_TransverseKeypad = Keypad("IPAD_Tibia_TransverseKeypad", ui.transform, preop);
+                preop.IPAD_Tibia_SaggitalKeypad = Keypad("IPAD_Tibia_SaggitalKeypad", ui.transform, preop);
+            }
+            else
+            {
+                preop.ButtonMoveUp = Press("ButtonMoveUp", ui.transform, preop.OnKeypadUp);
+                preop.ButtonMoveDown = Press("ButtonMoveDown", ui.transform, preop.OnKeypadDown);
+                preop.ButtonMoveLeft = Press("ButtonMoveLeft", ui.transform, preop.OnKeypadLeft);
+                preop.ButtonMoveRight = Press("ButtonMoveRight", ui.transform, preop.OnKeypadRight);
+                preop.ButtonRotLeft = Press("ButtonRotLeft", ui.transform, preop.OnKeypadRotationLeft);
+                preop.ButtonRotRight = Press("ButtonRotRight", ui.transform, preop.OnKeypadRotationRight);
             }
 
             PreOpStepManager tutorial = Add<PreOpStepManager>(managers, "PreOpStepManager");
@@ -64,13 +75,22 @@ namespace IxroDor.Player
             Press("TransverseView", preop.ViewButtons.transform, test.SetToTransverseView, "Transverse");
             Press("SaggitalView", preop.ViewButtons.transform, test.SetToSaggitalView, "Saggital");
             preop.ActiveViewForTestModeVisual = Panel("ActiveViewForTestModeVisual", ui.transform, "Coronal", "Transverse", "Saggital");
-            preop.TestCardRootUI = Panel("TestCardRootUI", ui.transform, "Hidden", "Visible");
+            // The card of what to achieve stays beside the views through the test; the results come up over them.
             PreopTestCardUI card = preop.TestCardUIRef = managers.gameObject.AddComponent<PreopTestCardUI>();
+            JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("PreopTestTargets").text, card);
             card.StepManagerRef = test;
-            card.RootUI = Panel("TestCard", preop.TestCardRootUI.transform, "Hidden", "Visible");
+            card.RootUI = Panel("TestCard", ui.transform, "Hidden", "Visible");
             card.WhatToAchieveCardUI = Panel("WhatToAchieveCard", card.RootUI.transform, "Hidden", "Visible", "HiddenLeft");
-            card.ResultsUI = Panel("ResultsCard", card.RootUI.transform, "Hidden", "Visible");
-            card.WhatWentWrongUI = Panel("WhatWentWrongCard", card.RootUI.transform, "Hidden", "Visible");
+            card.WhatToAchieveText = Tmp("WhatToAchieve", card.WhatToAchieveCardUI.transform, "");
+            preop.TestCardRootUI = Panel("TestCardRootUI", ui.transform, "Hidden", "Visible");
+            card.ResultsUI = Panel("ResultsCard", preop.TestCardRootUI.transform, "Hidden", "Visible");
+            card.ScoreText = Tmp("Score", card.ResultsUI.transform, "");
+            card.ResultsText = Tmp("Results", card.ResultsUI.transform, "");
+            card.WhatWentWrongUI = Panel("WhatWentWrongCard", preop.TestCardRootUI.transform, "Hidden", "Visible");
+            card.WhatWentWrongText = Tmp("WhatWentWrong", card.WhatWentWrongUI.transform, "");
+            Press("ShowWhatWentWrong", card.ResultsUI.transform, () => Show(card.WhatWentWrongUI, card.ResultsUI), "WHAT WENT WRONG");
+            Press("BackToResults", card.WhatWentWrongUI.transform, () => Show(card.ResultsUI, card.WhatWentWrongUI), "BACK");
+            Press("SubmitAndExit", preop.TestCardRootUI.transform, test.OnSubmitResultsAndExit, "EXIT");
             Complete(preop, ui.transform);
 
             tutorial.PreOpViewScrollerRef = scroller;
@@ -136,14 +156,22 @@ namespace IxroDor.Player
         }
 
         // A tablet keypad: its keys in the order of PreOpUI.KeypadElementId.
-        static GameObject Keypad(string name, Transform parent)
+        static GameObject Keypad(string name, Transform parent, PreOpUI preop)
         {
             GameObject keypad = Kit.Ui(name, parent);
             foreach (string key in System.Enum.GetNames(typeof(PreOpUI.KeypadElementId)))
             {
-                Switched(Kit.Ui(key, keypad.transform), ButtonStates);
+                GameObject button = Press(key, keypad.transform, null);
+                button.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => preop.OnTabletKeypad(button));
             }
             return keypad;
+        }
+
+        // One card comes up in place of another, as the card's buttons are wired to their transitions.
+        static void Show(GameObject card, GameObject instead)
+        {
+            card.GetComponent<UITransitionManager>().TransitionTo("Visible");
+            instead.GetComponent<UITransitionManager>().TransitionTo("Hidden");
         }
     }
 }

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace IxroDor.Zalrofen
 {
     /// <summary>
-    /// Taps on the bones in 3D: a tap that ends on a bone that may be clicked now is reported to the step manager.
+    /// Taps on the bones in 3D: a tap (not a drag or swipe) on a bone that may be clicked now is reported to the step manager.
     /// </summary>
     public class InteractionsIn3D : MonoBehaviour
     {
@@ -15,9 +15,20 @@ namespace IxroDor.Zalrofen
         public bool CanClickFemur;
         public bool CanClickTibia;
 
+        /// <summary>
+        /// How far, in screen pixels, a finger may move and still tap.
+        /// </summary>
+        public float MaxTapMove = 20f;
+
+        Vector3 pressedAt;
+
         void Update()
         {
-            if (!Input.GetMouseButtonUp(0) || AnchorDragger.HadAnchorDragLastFrame || StepManagerRef == null)
+            if (Input.GetMouseButtonDown(0))
+            {
+                pressedAt = Input.mousePosition;
+            }
+            if (!Input.GetMouseButtonUp(0) || AnchorDragger.HadAnchorDragLastFrame || StepManagerRef == null || Vector3.Distance(pressedAt, Input.mousePosition) > MaxTapMove)
             {
                 return;
             }

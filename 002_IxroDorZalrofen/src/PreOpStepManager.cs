@@ -43,8 +43,8 @@ namespace IxroDor.Zalrofen
             PreopUIRef.SetFemurImplantSize(4);
             PreopUIRef.SetTibiaImplantSize(4);
             CurrentStepIndex = -1;
-            Begin();
             PreopUIRef.SetDefault();
+            Begin();
             StepManagerUI.ShowTextbox();
             ApplyCSG();
             PreopUIRef.UpdateTextBoxes();

@@ -113,6 +113,9 @@ namespace IxroDor.Zalrofen
                     StepManagerUI.FinishButton.GetComponent<UIStateManager>().SetActiveStateIfNotActive("Hidden",true);
                     StepManagerUI.ResetButton.GetComponent<UIStateManager>().SetActiveStateIfNotActive("Hidden",true);
                     PreopUIRef.TestCardUIRef.RootUI.GetComponent<UITransitionManager>().TransitionTo("Hidden");
+                    TestCardUIRef.SetAllValues();
+                    PreopUIRef.TestCardUIRef.ResultsUI.GetComponent<UIStateManager>().SetActiveStateIfNotActive("Visible",true);
+                    PreopUIRef.TestCardRootUI.GetComponent<UITransitionManager>().TransitionTo("Visible");
 
                     return;
                 }

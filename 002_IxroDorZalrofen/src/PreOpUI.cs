@@ -85,6 +85,8 @@ namespace IxroDor.Zalrofen
 
         public SnapshotStepData DefaultValuesAtStartOfApp;
 
+        ViewModeId viewShown;
+
         void Awake()
         {
             CoronalViewRootFemurImplant = ModelData.MoveImplantFemur[0];
@@ -112,17 +114,115 @@ namespace IxroDor.Zalrofen
             StopAllHighlightAnimations();
         }
 
+        /// <summary>
+        /// The boxes follow the view in front.
+        /// </summary>
+        void Update()
+        {
+            if (ViewScroller.ActiveView != viewShown && StepManagerRef != null)
+            {
+                UpdateTextBoxes();
+            }
+        }
+
         public GameObject GetKeypadObject(GameObject keypad, KeypadElementId element)
         {
             return keypad.transform.GetChild((int)element).gameObject;
         }
 
         /// <summary>
+        /// The tablet keypads in the order of ImplantViewEditorModeId (femur coronal, transverse, saggital, then tibia).
+        /// </summary>
+        GameObject[] TabletKeypads
+        {
+            get
+            {
+                return new GameObject[] { IPAD_Femur_CoronalKeypad, IPAD_Femur_TransverseKeypad, IPAD_Femur_SaggitalKeypad, IPAD_Tibia_CoronalKeypad, IPAD_Tibia_TransverseKeypad, IPAD_Tibia_SaggitalKeypad };
+            }
+        }
+
+        #region Keypad handlers
+        // The phone keypad works on the bone and view being edited now.
+        public void OnKeypadUp()
+        {
+            OnKeypad(StepManagerRef.GetActiveViewAndBoneBeingManipulated(), KeypadElementId.Up);
+        }
+
+        public void OnKeypadDown()
+        {
+            OnKeypad(StepManagerRef.GetActiveViewAndBoneBeingManipulated(), KeypadElementId.Down);
+        }
+
+        public void OnKeypadLeft()
+        {
+            OnKeypad(StepManagerRef.GetActiveViewAndBoneBeingManipulated(), KeypadElementId.Left);
+        }
+
+        public void OnKeypadRight()
+        {
+            OnKeypad(StepManagerRef.GetActiveViewAndBoneBeingManipulated(), KeypadElementId.Right);
+        }
+
+        public void OnKeypadRotationLeft()
+        {
+            OnKeypad(StepManagerRef.GetActiveViewAndBoneBeingManipulated(), KeypadElementId.RotLeft);
+        }
+
+        public void OnKeypadRotationRight()
+        {
+            OnKeypad(StepManagerRef.GetActiveViewAndBoneBeingManipulated(), KeypadElementId.RotRight);
+        }
+
+        /// <summary>
+        /// A key of a tablet keypad, which works on the bone and view of its keypad.
+        /// </summary>
+        public void OnTabletKeypad(GameObject key)
+        {
+            int keypad = System.Array.IndexOf(TabletKeypads, key.transform.parent.gameObject);
+            OnKeypad((ImplantViewEditorModeId)(keypad + 1), (KeypadElementId)key.transform.GetSiblingIndex());
+        }
+
+        /// <summary>
+        /// Rotates the implant in the plane of the view (varus/valgus in coronal, rotation in transverse, flexion or
+        /// slope in saggital) about the anchor of that view, or moves it along the screen, in every view alike.
+        /// </summary>
+        void OnKeypad(ImplantViewEditorModeId editing, KeypadElementId key)
+        {
+            if (editing == ImplantViewEditorModeId.None)
+                return;
+
+            BoneType bone = editing >= ImplantViewEditorModeId.TibiaBottomBoneCoronal ? BoneType.Tibia : BoneType.Femur;
+            int view = ((int)editing - 1) % 3;
+            OpStepActionId[] actions = { OpStepActionId.MoveUp, OpStepActionId.MoveDown, OpStepActionId.MoveLeft, OpStepActionId.MoveRight, OpStepActionId.RotationLeft, OpStepActionId.RotationRight };
+            Vector3[] moves = { Vector3.up, Vector3.down, Vector3.left, Vector3.right };
+
+            if (key == KeypadElementId.RotLeft || key == KeypadElementId.RotRight)
+            {
+                Vector3[] turnLeft = { new Vector3(0f, 0f, -RotationAmountPerKeypadStroke), new Vector3(0f, RotationAmountPerKeypadStroke, 0f), new Vector3(RotationAmountPerKeypadStroke, 0f, 0f) };
+                Vector3 turn = key == KeypadElementId.RotLeft ? turnLeft[view] : -turnLeft[view];
+                StepManagerRef.AnchorManagementRef.TemporarySaveAllAnchorPositionsAndCopyFromBone(editing);
+                ApplyRotationOnAllModelViews(turn, turn.normalized, bone);
+                StepManagerRef.AnchorManagementRef.RestoreAnchorPositions();
+            }
+            else
+            {
+                // the move on screen, in the implant's own space in the view it is seen in, is the same move in every view
+                GameObject implant = bone == BoneType.Femur ? ModelData.MoveImplantFemur[view] : ModelData.MoveImplantTibia[view];
+                ApplyPositionOnAllModelViews(implant.transform.parent.InverseTransformVector(moves[(int)key] * MovementAmountPerKeypadStroke * 100f), bone);
+            }
+
+            StepManagerRef.OnStepActionPerformed(actions[(int)key]);
+            StepManagerRef.ApplyCSG();
+            UpdateTextBoxes();
+        }
+        #endregion
+
+        /// <summary>
         /// Every key of the tablet keypads and the size buttons can be pressed again.
         /// </summary>
         public void ResetTabletStuffForRetry()
         {
-            GameObject[] keypads = { IPAD_Femur_CoronalKeypad, IPAD_Femur_TransverseKeypad, IPAD_Femur_SaggitalKeypad, IPAD_Tibia_CoronalKeypad, IPAD_Tibia_TransverseKeypad, IPAD_Tibia_SaggitalKeypad };
+            GameObject[] keypads = TabletKeypads;
             for (int i = 0; i < keypads.Length; i++)
             {
                 for (int j = 0; j < keypads[i].transform.childCount; j++)
@@ -286,6 +386,7 @@ namespace IxroDor.Zalrofen
         public override void UpdateTextBoxes()
         {
             JointMeasurements m = JointMeasurements.Instance;
+            viewShown = ViewScroller.ActiveView;
             m.MeasureDistances(this, 0f);
             m.RoundUpToPreop();
 
