@@ -129,6 +129,9 @@ namespace IxroDor.Tests
             Run(s, "drag Simulation 100 960", "wait 1");
             Assert.Contains(Text("FemurAngleName"), new[] { "Internal", "External" });
             Assert.Equal("Transverse", State("ActiveViewForTestModeVisual"));
+            string rotation = Text("FemurAngle") + Text("FemurAngleName");
+            Run(s, "click ButtonRotLeft");
+            Assert.NotEqual(rotation, Text("FemurAngle") + Text("FemurAngleName"));
             Run(s, "key RightArrow", "wait 1");
             Assert.Contains(Text("FemurAngleName"), new[] { "Flexion", "Extension" });
             Run(s, "click ButtonRotLeft", "click CoronalView", "wait 1", "click Reset");
