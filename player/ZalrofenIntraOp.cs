@@ -53,10 +53,13 @@ namespace IxroDor.Player
             intraop.PlanedVarus = TopBox("PlanedVarus", ui.transform, out intraop.PlanedVarusName, "Planned varus");
             intraop.CapturePoseTopLabel = Tmp("CapturePoseTopLabel", ui.transform, "Extension").gameObject;
             intraop.CapturePoseBottomLabel = Tmp("CapturePoseBottomLabel", ui.transform, "Flexion").gameObject;
+            // The white rectangle's lines and corners stand on a layer over the whole canvas, placed from its bottom left.
+            GameObject rectangle = Stretch(Kit.Ui("WhiteRectangle", s.Simulation));
             var lines = new GameObject[8];
             for (int i = 0; i < lines.Length; i++)
             {
-                lines[i] = Kit.Ui("WhiteRectangle" + i, ui.transform);
+                lines[i] = Kit.Ui("WhiteRectangle" + i, rectangle.transform);
+                ((RectTransform)lines[i].transform).anchorMin = ((RectTransform)lines[i].transform).anchorMax = Vector2.zero;
             }
             intraop.RectangleLinesTopToRight = lines;
             intraop.BottomBottomLine = Kit.Ui("BottomBottomLine", ui.transform);
@@ -84,14 +87,27 @@ namespace IxroDor.Player
             intraop.ButtonPrevious = Press("ButtonPrevious", ui.transform, tutorial.Previous, "PREVIOUS");
 
             intraop.TestModeTutorialUI = Stretch(Kit.Ui("TestModeTutorialUI", ui.transform));
+            intraop.TestModeTutorialUI.SetActive(false);
             intraop.TestModeUIStateManager = Panel("TestModeTutorialPages", intraop.TestModeTutorialUI.transform, "1", "2", "3", "4");
+            Pages(intraop.TestModeUIStateManager, "The test: balance the knee's gaps with no step to follow.",
+                "The keypads move and turn the femoral (top) and tibial (bottom) components; the boxes show the cuts and gaps.",
+                "Change view bends the knee between extension and flexion; capture keeps the gaps of the pose.",
+                "The card tells what each test step asks for. Finish scores the step.");
             intraop.NextTutorialTestScreenButton = Press("NextTutorialPage", intraop.TestModeTutorialUI.transform, test.OnNextTutorialScreen, "NEXT");
             intraop.PreviousTutorialTestScreenButton = Press("PreviousTutorialPage", intraop.TestModeTutorialUI.transform, test.OnPreviousTutorialScreen, "BACK");
             Press("SkipTutorial", intraop.TestModeTutorialUI.transform, test.OnSkipTutorialScreen, "SKIP");
+            intraop.ViewButtons = Stretch(Kit.Ui("ViewButtons", ui.transform));
+            Press("CoronalView", intraop.ViewButtons.transform, test.SetToCoronalView, "Coronal");
+            Press("SaggitalView", intraop.ViewButtons.transform, test.SetToSaggitalView, "Saggital");
             IntraopTestCardUI card = intraop.TestCardUIRef = managers.gameObject.AddComponent<IntraopTestCardUI>();
             JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("IntraopTestRanges").text, card);
+            card.IntraOpUIRef = intraop;
             card.RootUI = Panel("IntraopTestCard", ui.transform, "Hidden", "Visible");
-            Press("ShowStepCard", ui.transform, intraop.OnShowCurrentStepCard, "CARD");
+            card.CardTitle = Tmp("CardTitle", card.RootUI.transform, "");
+            card.CardText = Tmp("CardText", card.RootUI.transform, "");
+            Press("CloseCard", card.RootUI.transform, card.HideCard, "CLOSE");
+            Press("ExitTest", card.RootUI.transform, test.OnSubmitResultsAndExit, "EXIT");
+            intraop.BringCardUp = Press("ShowStepCard", ui.transform, intraop.OnShowCurrentStepCard, "CARD");
             Complete(intraop, ui.transform);
 
             tutorial.IntraOpUIRef = intraop;
@@ -113,6 +129,7 @@ namespace IxroDor.Player
             }
             s.IntraOpObjects.Add(managers.gameObject);
             s.IntraOpObjects.Add(ui);
+            s.IntraOpObjects.Add(rectangle);
             s.IntraOpObjects.AddRange(model.RootViews);
             return new BaseStepManager[] { tutorial, test };
         }
@@ -120,6 +137,17 @@ namespace IxroDor.Player
         static void Button(IntraOpUI intraop, GameObject ui, string name, Action onClick)
         {
             typeof(IntraOpUI).GetField(name).SetValue(intraop, Press(name, ui.transform, onClick));
+        }
+
+        // The text of each tutorial page, one page a state.
+        static void Pages(GameObject pages, params string[] texts)
+        {
+            UIText text = Kit.Owner<UIText>(pages);
+            text.DefaultState.Text.Value = texts[0];
+            for (int i = 1; i < texts.Length; i++)
+            {
+                Kit.Set(text.GetState((i + 1).ToString()).Text, texts[i]);
+            }
         }
 
         // A top box: its value and name texts, and the highlight animator as its last child.

@@ -542,6 +542,7 @@ namespace IxroDor.Zalrofen
         {
             //reset the start flex
             IntraOpUIRef.BestUpdatedValueForFlxAngle = IntraOpUIRef.MinFlxAngle;
+            IntraOpUIRef.BestUpdatedLimpVarus = TestCardUIRef.TestRangesToUse.RandomAlignmentExtension;
 
             IntraOpUIRef.RestoreSnapshotState(IntraOpUIRef.DefaultValuesAtStartOfApp, false);
 
@@ -558,15 +559,15 @@ namespace IxroDor.Zalrofen
             }
 
 
+            //Random
+            IntraOpUIRef.SetImplantPositionsOfFemurCoronalAndSaggitalTo(IntraOpUIRef.TestCardUIRef.TestRangesToUse.RandomImplantPositionY, IntraOpUIRef.TestCardUIRef.TestRangesToUse.RandomImplantPositionZ);
+
             MeasureFlexionExtensionInstantly();
             ResetModelPositionRotation(IntraOpUIRef.MinFlxAngle, TestCardUIRef.TestRangesToUse.RandomAlignmentExtension);
 
             AnchorManagementRef.SetAllTibiaToBeSameAsFemurBasedOnCoronalAncorPosition();
 
             SetStraighBlueLinesVisibility(0, ViewScrollerRef.ActiveView);
-
-            //Random
-            IntraOpUIRef.SetImplantPositionsOfFemurCoronalAndSaggitalTo(IntraOpUIRef.TestCardUIRef.TestRangesToUse.RandomImplantPositionY, IntraOpUIRef.TestCardUIRef.TestRangesToUse.RandomImplantPositionZ);
 
             ApplyCSG();
 

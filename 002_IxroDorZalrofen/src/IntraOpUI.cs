@@ -1219,7 +1219,7 @@ namespace IxroDor.Zalrofen
             SetRectangleVisiblityTo(limbFlexionInRange);
         }
 
-        bool limbFlexionInRange = false;
+        bool limbFlexionInRange = true;
 
         IEnumerator SpeedometerChange(float fromValue, float toValue, TextMeshProUGUI guiText, Color colorForLabel, bool isLimbVarusValgus, bool isFlexionExtension, bool applyTextBoxNegativeColorChange, bool isLimbFlexion = false)
         {

@@ -114,9 +114,8 @@ namespace IxroDor.Tests
         public void EndScreen_TakeTheTestSwitchesFromTheTutorialToItsTest()
         {
             Session s = Phone();
-            Run(s, "click Splash", "click DynamicJointBalancingTutorial", "wait 2", "click ButtonNext", "wait 2", "click ButtonCapture", "wait 1",
-                "click ButtonNext", "wait 2", "click ButtonTopMoveUp", "click ButtonTopMoveUp", "click ButtonNext", "wait 3",
-                "click ButtonCapture", "wait 1", "click ButtonNext", "wait 3", "click ButtonNext");
+            Run(s, "click Splash", "click DynamicJointBalancingTutorial", "wait 2");
+            ZalrofenIntraOpTests.WalkTutorial(s);
             Assert.Equal("Visible", State("EndScreen"));
 
             Run(s, "click TakeTheTest", "wait 2");
