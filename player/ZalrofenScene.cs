@@ -56,6 +56,8 @@ namespace IxroDor.Player
             PlayerLoop.Scenes["S8Scene"] = () => Build(DeviceModeId.Phone);
             PlayerLoop.Scenes["TestIpadVersion"] = () => Build(DeviceModeId.Tablet);
             PlayerLoop.Scenes[AppSingleton.LauncherScene] = () => Launcher((int)session.Option("mode", 0));
+            // The app starts in portrait, as its player settings ask, and turns to landscape only for a mode on a tablet.
+            Screen.orientation = ScreenOrientation.Portrait;
             PlayerLoop.LoadSceneNow(session.Options.ContainsKey("mode") ? AppSingleton.LauncherScene : BootScene);
         }
 

@@ -70,7 +70,7 @@ namespace IxroDor.Zalrofen
             TestRanges ranges = TestRangesPerStep[step];
             CardTitle.text = "Test step " + (step + 1) + " of " + TestRangesPerStep.Length;
             CardText.text = "Extension = " + ranges.ExtensionCharacteristic + "°, Flexion = " + ranges.FlexionCharacteristic + "°, " + ranges.AlignmentCharacteristic + "° Varus"
-                + "\nBalance the gaps (captured and final) to " + ranges.MinGap + " to " + ranges.MaxGap + "mm"
+                + "\nGaps, captured and final: " + ranges.MinGap + " to " + ranges.MaxGap + "mm"
                 + "\nPlanned alignment: up to " + ranges.MaxValgus + "° valgus or " + ranges.MaxVarus + "° varus";
             Show();
         }

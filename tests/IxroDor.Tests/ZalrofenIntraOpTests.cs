@@ -20,9 +20,9 @@ namespace IxroDor.Tests
             return s;
         }
 
-        static Session StartTest(bool tablet = false)
+        static Session StartTest()
         {
-            Session s = Start(tablet);
+            Session s = Start(false);
             Run(s, "click DynamicJointBalancingTest", "wait 2", "click SkipTutorial");
             return s;
         }
@@ -198,6 +198,8 @@ namespace IxroDor.Tests
                 Run(s, "click ButtonNext", "wait 2");
             }
             Assert.Equal("Visible", State("EndScreen"));
+            // The tibial component was turned 1° into valgus, the femoral one only about its other axes.
+            Assert.Equal(new[] { "1°", "Planned valgus" }, new[] { Text("PlanedVarus"), Text("PlanedVarusName") });
         }
 
         [Fact]
@@ -251,7 +253,10 @@ namespace IxroDor.Tests
         [Fact]
         public void Tablet_SubmitScoresTheStepAndPutsFinishAndResetAway()
         {
-            Session s = StartTest(true);
+            // The bare start is a 13.8 inch screen, a tablet, which the app holds in portrait until a mode starts.
+            var s = new Session("zalrofen");
+            Run(s, "click Splash", "click DynamicJointBalancingTest", "wait 2", "click SkipTutorial");
+            Assert.Equal("TestIpadVersion", s.Scene);
             Assert.Equal("SUBMIT", Session.TextOf("FinishLabel"));
             Run(s, "click Finish");
             Assert.Equal("Test step 1: FAIL", Text("CardTitle"));
