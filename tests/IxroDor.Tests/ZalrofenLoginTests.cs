@@ -109,9 +109,11 @@ namespace IxroDor.Tests
         {
             Session s = Open();
             Run(s, "click Register", "wait 1", "type RegisterEmail ann@clinic.test", "type RegisterPassword short");
-            Assert.Throws<InvalidOperationException>(() => s.Run("click CreateAccount"));
+            Assert.Equal("Disabled", State("CreateAccount"));
 
-            Run(s, "click AgreeToEula", "wait 1", "click CreateAccount", "wait 1");
+            Run(s, "click AgreeToEula", "wait 1");
+            Assert.Equal("Normal", State("CreateAccount"));
+            Run(s, "click CreateAccount", "wait 1");
             Assert.Equal("is too short (minimum is 8 characters)", Label("RegisterPasswordLabel"));
             Assert.True(Shown("LoginRegister"));
 
