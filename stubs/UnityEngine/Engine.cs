@@ -53,13 +53,8 @@ namespace UnityEngine
 
     public static class Time
     {
-        static float sceneStart;
-
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get { return time; } }
-        public static float unscaledDeltaTime { get { return deltaTime; } }
-        public static float timeSinceLevelLoad { get { return time - sceneStart; } }
         public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
@@ -69,17 +64,11 @@ namespace UnityEngine
             frameCount++;
         }
 
-        internal static void SceneLoaded()
-        {
-            sceneStart = time;
-        }
-
         internal static void Reset()
         {
             time = 0f;
             deltaTime = 0f;
             frameCount = 0;
-            sceneStart = 0f;
         }
     }
 
@@ -126,10 +115,6 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir, Color color)
         {
         }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color)
-        {
-        }
     }
 
     public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
@@ -171,7 +156,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
@@ -197,7 +181,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; }
         public static DeviceOrientation deviceOrientation { get; set; }
         public static int touchCount { get { return touchList.Count; } }
-        public static Touch[] touches { get { return touchList.ToArray(); } }
 
         public static Touch GetTouch(int index)
         {
@@ -222,11 +205,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button)
         {
             return GetKeyDown(KeyCode.Mouse0 + button);
-        }
-
-        public static bool GetMouseButton(int button)
-        {
-            return GetKey(KeyCode.Mouse0 + button);
         }
 
         public static bool GetMouseButtonUp(int button)
@@ -332,29 +310,9 @@ namespace UnityEngine
             Values[key] = value;
         }
 
-        public static int GetInt(string key, int defaultValue = 0)
-        {
-            return Values.TryGetValue(key, out string v) ? int.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
-        }
-
-        public static void SetInt(string key, int value)
-        {
-            Values[key] = value.ToString(CultureInfo.InvariantCulture);
-        }
-
-        public static bool HasKey(string key)
-        {
-            return Values.ContainsKey(key);
-        }
-
         public static void DeleteKey(string key)
         {
             Values.Remove(key);
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
         }
 
         public static void Save()
@@ -787,7 +745,6 @@ namespace UnityEngine
         public string name { get; set; }
         public AnimationClip clip { get; set; }
         public bool enabled { get; set; }
-        public float weight { get; set; } = 1f;
         public float time { get; set; }
         public float speed { get; set; } = 1f;
         public int layer { get; set; }
@@ -804,7 +761,6 @@ namespace UnityEngine
 
         public AnimationClip clip { get; set; }
         public WrapMode wrapMode { get; set; }
-        public bool isPlaying { get { return states.Any(s => s.enabled); } }
 
         public AnimationState this[string name] { get { return states.FirstOrDefault(s => s.name == name); } }
 
@@ -817,12 +773,6 @@ namespace UnityEngine
         {
             states.RemoveAll(s => s.name == newName);
             states.Add(new AnimationState { name = newName, clip = clip, wrapMode = clip.wrapMode });
-        }
-
-        public bool IsPlaying(string name)
-        {
-            AnimationState state = this[name];
-            return state != null && state.enabled;
         }
 
         public bool Play()
@@ -872,14 +822,6 @@ namespace UnityEngine
             }
         }
 
-        public void Sample()
-        {
-            foreach (AnimationState state in states.Where(s => s.enabled))
-            {
-                state.clip.sample?.Invoke(gameObject, state.time);
-            }
-        }
-
         internal void Advance(float dt)
         {
             foreach (AnimationState state in states.Where(s => s.enabled).ToList())
@@ -919,16 +861,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value)
         {
             parameters[name] = value;
-        }
-
-        public bool GetBool(string name)
-        {
-            return parameters.TryGetValue(name, out object v) && (bool)v;
-        }
-
-        public void SetTrigger(string name)
-        {
-            parameters[name] = true;
         }
     }
 

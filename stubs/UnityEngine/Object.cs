@@ -20,11 +20,6 @@ namespace UnityEngine
         public virtual string name { get { return objectName; } set { objectName = value; } }
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID()
-        {
-            return id;
-        }
-
         static bool IsNull(Object o)
         {
             return ReferenceEquals(o, null) || o.destroyed;
@@ -261,19 +256,9 @@ namespace UnityEngine
             return PlayerLoop.AllObjects(false).FirstOrDefault(g => g.name == name);
         }
 
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
         public static GameObject FindGameObjectWithTag(string tag)
         {
             return PlayerLoop.AllObjects(false).FirstOrDefault(g => g.tag == tag);
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return PlayerLoop.AllObjects(false).Where(g => g.tag == tag).ToArray();
         }
     }
 
@@ -385,12 +370,7 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time)
         {
-            PlayerLoop.Invoke(this, methodName, time, -1f);
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            PlayerLoop.Invoke(this, methodName, time, repeatRate);
+            PlayerLoop.Invoke(this, methodName, time);
         }
 
         public void CancelInvoke()

@@ -73,7 +73,6 @@ namespace UnityEngine
             public MonoBehaviour Target;
             public string Method;
             public float Due;
-            public float Repeat;
         }
 
         sealed class Lifecycle
@@ -482,9 +481,9 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done || c.stopped || c.owner.destroyed);
         }
 
-        internal static void Invoke(MonoBehaviour target, string method, float time, float repeat)
+        internal static void Invoke(MonoBehaviour target, string method, float time)
         {
-            invocations.Add(new Invocation { Target = target, Method = method, Due = Time.time + time, Repeat = repeat });
+            invocations.Add(new Invocation { Target = target, Method = method, Due = Time.time + time });
         }
 
         internal static void CancelInvoke(MonoBehaviour target, string method)
@@ -503,14 +502,7 @@ namespace UnityEngine
             {
                 if (Time.time >= i.Due && invocations.Contains(i))
                 {
-                    if (i.Repeat > 0f)
-                    {
-                        i.Due += i.Repeat;
-                    }
-                    else
-                    {
-                        invocations.Remove(i);
-                    }
+                    invocations.Remove(i);
                     Send(i.Target, i.Method);
                 }
             }
@@ -592,7 +584,6 @@ namespace UnityEngine
                 }
             }
             ActiveScene = name;
-            Time.SceneLoaded();
             Loading(Scenes[name]);
         }
     }

@@ -7,21 +7,11 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name { get; internal set; }
-    }
-
     public static class SceneManager
     {
         public static void LoadScene(string sceneName)
         {
             PlayerLoop.RequestScene(sceneName);
-        }
-
-        public static Scene GetActiveScene()
-        {
-            return new Scene { name = PlayerLoop.ActiveScene };
         }
     }
 }
@@ -43,18 +33,12 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
         public long responseCode { get; private set; }
         public bool isNetworkError { get; private set; }
-        public bool isHttpError { get { return responseCode >= 400; } }
         public string error { get; private set; }
         public bool isDone { get; private set; }
 
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
             return new UnityWebRequest { url = uri, method = "POST", content = new FormUrlEncodedContent(formData.fields) };
-        }
-
-        public static UnityWebRequest Get(string uri)
-        {
-            return new UnityWebRequest { url = uri, method = "GET" };
         }
 
         public AsyncOperation Send()

@@ -146,28 +146,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t.parentTransform)
-            {
-                if (t == other)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         public Transform Find(string path)
         {
             Transform current = this;
@@ -195,16 +173,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 direction)
         {
             return rotation * direction;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
-        public Vector3 TransformVector(Vector3 vector)
-        {
-            return localToWorldMatrix.MultiplyVector(vector);
         }
 
         public Vector3 InverseTransformVector(Vector3 vector)
@@ -346,25 +314,5 @@ namespace UnityEngine
             get { return (Vector3)AnchorReference() + anchoredPositionValue; }
             set { anchoredPositionValue = value - (Vector3)AnchorReference(); }
         }
-
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            Rect r = rect;
-            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
-            corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
-            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
-            corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
-        }
-
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-        {
-            Vector2 parentSize = ParentSize();
-            Vector2 delta = sizeDelta;
-            int i = (int)axis;
-            delta[i] = size - parentSize[i] * (anchorMaxValue[i] - anchorMinValue[i]);
-            sizeDelta = delta;
-        }
-
-        public enum Axis { Horizontal, Vertical }
     }
 }

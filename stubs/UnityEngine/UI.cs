@@ -19,7 +19,6 @@ namespace UnityEngine
         public Vector3 position;
         public Vector3 normal;
         public Color32 color;
-        public Vector2 uv0;
     }
 
     public sealed class CanvasRenderer : Component
@@ -182,7 +181,6 @@ namespace UnityEngine.EventSystems
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
         public GameObject pointerDrag { get; set; }
-        public GameObject pointerPress { get; set; }
     }
 
     public enum EventTriggerType { Drag = 5, BeginDrag = 13, EndDrag = 14 }
@@ -238,13 +236,8 @@ namespace UnityEngine.UI
         public Material defaultMaterial { get { return defaultGraphicMaterial; } }
         public virtual Material material { get { return customMaterial ?? defaultMaterial; } set { customMaterial = value; } }
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
-        public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>(); } }
 
         public virtual void SetVerticesDirty()
-        {
-        }
-
-        public virtual void SetAllDirty()
         {
         }
     }
@@ -260,8 +253,6 @@ namespace UnityEngine.UI
         public Sprite sprite { get; set; }
         public Type type { get; set; }
         public bool fillCenter { get; set; } = true;
-        public float fillAmount { get; set; } = 1f;
-        public bool preserveAspect { get; set; }
     }
 
     public class RawImage : MaskableGraphic
@@ -313,7 +304,6 @@ namespace UnityEngine.UI
     {
         public bool interactable { get; set; } = true;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-        public Graphic targetGraphic { get; set; }
 
         public virtual bool IsInteractable()
         {
@@ -409,8 +399,6 @@ namespace UnityEngine.UI
     public class VertexHelper
     {
         readonly List<UIVertex> stream = new List<UIVertex>();
-
-        public int currentVertCount { get { return stream.Count; } }
 
         public void Clear()
         {
