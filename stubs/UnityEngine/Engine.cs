@@ -157,9 +157,7 @@ namespace UnityEngine
     public struct Touch
     {
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public enum KeyCode
@@ -174,7 +172,6 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
         static readonly List<Touch> touchList = new List<Touch>();
 
@@ -190,11 +187,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key)
         {
             return keysDown.Contains(key);
-        }
-
-        public static bool GetKey(KeyCode key)
-        {
-            return keysHeld.Contains(key);
         }
 
         public static bool GetKeyUp(KeyCode key)
@@ -216,22 +208,13 @@ namespace UnityEngine
         public static void SetKey(KeyCode key, bool down)
         {
             (down ? keysDown : keysUp).Add(key);
-            if (down)
-            {
-                keysHeld.Add(key);
-            }
-            else
-            {
-                keysHeld.Remove(key);
-            }
         }
 
         // Host side: one finger at a screen point in a phase, for the next frame; the mouse follows it.
         public static void SetTouch(Vector2 position, TouchPhase phase)
         {
-            Vector2 delta = touchList.Count > 0 ? position - touchList[0].position : Vector2.zero;
             touchList.Clear();
-            touchList.Add(new Touch { position = position, deltaPosition = delta, phase = phase, tapCount = 1 });
+            touchList.Add(new Touch { position = position, phase = phase });
             mousePosition = position;
             if (phase == TouchPhase.Began || phase == TouchPhase.Ended)
             {
@@ -249,7 +232,7 @@ namespace UnityEngine
                 touchList.Clear();
                 if (t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled)
                 {
-                    touchList.Add(new Touch { position = t.position, phase = TouchPhase.Stationary, tapCount = t.tapCount });
+                    touchList.Add(new Touch { position = t.position, phase = TouchPhase.Stationary });
                 }
             }
         }
@@ -257,7 +240,6 @@ namespace UnityEngine
         internal static void Reset()
         {
             keysDown.Clear();
-            keysHeld.Clear();
             keysUp.Clear();
             touchList.Clear();
             mousePosition = Vector3.zero;

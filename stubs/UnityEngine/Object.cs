@@ -255,11 +255,6 @@ namespace UnityEngine
         {
             return PlayerLoop.AllObjects(false).FirstOrDefault(g => g.name == name);
         }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            return PlayerLoop.AllObjects(false).FirstOrDefault(g => g.tag == tag);
-        }
     }
 
     public class Component : Object
@@ -371,21 +366,6 @@ namespace UnityEngine
         public void Invoke(string methodName, float time)
         {
             PlayerLoop.Invoke(this, methodName, time);
-        }
-
-        public void CancelInvoke()
-        {
-            PlayerLoop.CancelInvoke(this, null);
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            PlayerLoop.CancelInvoke(this, methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return PlayerLoop.IsInvoking(this, methodName);
         }
 
         public static void print(object message)

@@ -486,16 +486,6 @@ namespace UnityEngine
             invocations.Add(new Invocation { Target = target, Method = method, Due = Time.time + time });
         }
 
-        internal static void CancelInvoke(MonoBehaviour target, string method)
-        {
-            invocations.RemoveAll(i => i.Target == target && (method == null || i.Method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return invocations.Any(i => i.Target == target && i.Method == method);
-        }
-
         static void RunInvocations()
         {
             foreach (Invocation i in invocations.ToList())

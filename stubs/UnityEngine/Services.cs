@@ -34,7 +34,6 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public bool isNetworkError { get; private set; }
         public string error { get; private set; }
-        public bool isDone { get; private set; }
 
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
@@ -61,7 +60,6 @@ namespace UnityEngine.Networking
                 isNetworkError = true;
                 error = "Cannot connect to destination host";
             }
-            isDone = true;
             return new AsyncOperation();
         }
 

@@ -137,15 +137,6 @@ namespace UnityEngine
             return parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
         }
 
-        public void SetSiblingIndex(int index)
-        {
-            if (parentTransform != null)
-            {
-                parentTransform.children.Remove(this);
-                parentTransform.children.Insert(Mathf.Clamp(index, 0, parentTransform.children.Count), this);
-            }
-        }
-
         public Transform Find(string path)
         {
             Transform current = this;

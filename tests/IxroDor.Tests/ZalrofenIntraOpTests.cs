@@ -77,7 +77,7 @@ namespace IxroDor.Tests
         }
 
         // Walks the tutorial from its first step to the end screen doing what each step asks.
-        public static void WalkTutorial(Session s)
+        internal static void WalkTutorial(Session s)
         {
             foreach (StepData.SingleStep step in Any("IntraOpStepManager").GetComponent<IntraOpStepManager>().StepDataRef.Steps)
             {
