@@ -28,7 +28,8 @@ namespace IxroDor.Player
 
         public static T Add<T>(GameObject go) where T : Component
         {
-            return go.GetComponent<T>() ?? go.AddComponent<T>();
+            T component = go.GetComponent<T>();
+            return component != null ? component : go.AddComponent<T>();
         }
 
         public static Text Text(string name, Transform parent, string text = "")

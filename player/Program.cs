@@ -14,7 +14,16 @@ namespace IxroDor.Player
                 Console.WriteLine("Usage: player PROGRAM [options]; programs: " + string.Join(", ", Session.Programs.Keys));
                 return 1;
             }
-            var session = new Session(args[0], args[1..]);
+            Session session;
+            try
+            {
+                session = new Session(args[0], args[1..]);
+            }
+            catch (ArgumentException e)
+            {
+                Console.WriteLine("! " + e.Message);
+                return 1;
+            }
             Console.WriteLine(session.Opening);
             string line;
             while ((line = Console.ReadLine()) != null)

@@ -129,7 +129,7 @@ namespace IxroDor.Player
         {
             GameObject go = Find(name);
             var selectable = go.GetComponent<Selectable>();
-            if (selectable == null || !selectable.IsInteractable())
+            if (!(selectable is Button || selectable is Toggle) || !selectable.IsInteractable())
             {
                 throw new InvalidOperationException(name + " is not a button that can be pressed now");
             }
@@ -164,10 +164,10 @@ namespace IxroDor.Player
             field.onEndEdit.Invoke(text);
         }
 
-        // Where an object is on the screen: UI objects stand on a screen-space canvas, others (and a camera's canvas) are seen by the main camera.
+        // Where an object is on the screen: UI objects stand on an overlay canvas, others (and a camera's or world canvas) are seen by the main camera.
         static Vector2 ScreenPoint(GameObject go)
         {
-            if (go.transform is RectTransform && go.GetComponentInParent<Canvas>()?.renderMode != RenderMode.ScreenSpaceCamera || Camera.main == null)
+            if (go.transform is RectTransform && go.GetComponentInParent<Canvas>()?.renderMode == RenderMode.ScreenSpaceOverlay || Camera.main == null)
             {
                 return go.transform.position;
             }
