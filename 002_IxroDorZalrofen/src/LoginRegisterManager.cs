@@ -306,10 +306,19 @@ namespace IxroDor.Zalrofen
 				ResetPassword_SubmitResetButton.GetComponent<UIFramework.UIStateManager>().SetActiveStateIfNotActive("Normal");
 				ResetPassword_SubmitResetButton.GetComponent<UIFramework.UIStateManager>().SetActiveStateIfNotActive("Normal");
 			}
+			else if (www.responseCode >= 400)
+			{
+				ShowDialog("Server Error", "The server could not handle the request, try again later");
+
+				ResetPassword_StateManager.GetComponent<UIFramework.UITransitionManager>().TransitionTo("Reset");
+				ResetPassword_SubmitResetButton.GetComponent<UIFramework.UIStateManager>().SetActiveStateIfNotActive("Normal");
+			}
 			else
 			{
 				ResetPassword_StateManager.GetComponent<UIFramework.UITransitionManager>().TransitionTo("Done");
 			}
+
+			www.Dispose();
 		}
 
 		private IEnumerator SubmitLoginToServer()
@@ -346,6 +355,10 @@ namespace IxroDor.Zalrofen
 					}
 				}
 			}
+			else if (www.responseCode >= 400)
+			{
+				ShowDialog("Server Error", "The server could not handle the request, try again later");
+			}
 			else
 			{
 				LoginResultData = JsonUtility.FromJson<LoginResultJson>(www.downloadHandler.text);
@@ -357,6 +370,8 @@ namespace IxroDor.Zalrofen
 				RootUIScreen.GetComponent<UIFramework.UITransitionManager>().TransitionTo("Hiding");
 				loginSuccesfull = true;
 			}
+
+			www.Dispose();
 
 			if (loginSuccesfull)
 			{
@@ -410,11 +425,17 @@ namespace IxroDor.Zalrofen
 					}
 				}
 			}
+			else if (www.responseCode >= 400)
+			{
+				ShowDialog("Server Error", "The server could not handle the request, try again later");
+			}
 			else
 			{
 				RootUIScreen.GetComponent<UIFramework.UITransitionManager>().TransitionTo("Hiding");
 				loginSuccesfull = true;
 			}
+
+			www.Dispose();
 
 			if (!loginSuccesfull)
 			{

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using IxroDor.Player;
 using IxroDor.SignIn;
 using UnityEngine;
@@ -140,6 +142,32 @@ namespace IxroDor.Tests
             Run(s, "click ForgotPassword", "wait 1", "type ResetPasswordEmail bob@clinic.test", "click SubmitResetPassword", "wait 1");
             Assert.Equal("Reset", State("ResetPasswordSteps"));
             Assert.Equal("is not registered", Label("ResetPasswordEmailLabel"));
+        }
+
+        [Fact]
+        public void ServerError_OnLoginRegisterOrReset_IsShownAsAnError()
+        {
+            using var failing = new HttpListener();
+            string address = "http://127.0.0.1:" + FreePort();
+            failing.Prefixes.Add(address + "/");
+            failing.Start();
+            byte[] body = Encoding.UTF8.GetBytes("{\"errors\":[{\"message\":\"internal error\",\"code\":500}]}");
+            Task.Run(() => { while (true) { HttpListenerContext c = failing.GetContext(); c.Response.StatusCode = 500; c.Response.OutputStream.Write(body); c.Response.Close(); } });
+
+            Session s = Open(address);
+            Login(s, "ann@clinic.test", "goodpassword");
+            Assert.Equal("Server Error", Text("MessageTitle"));
+            Assert.False(Shown("LoggedIn"));
+            Assert.Equal("", PlayerPrefs.GetString("user"));
+
+            Run(s, "click CloseMessage", "click CloseLogin", "wait 1");
+            Register(s, "ann@clinic.test", "goodpassword");
+            Assert.True(Shown("MessageBox"));
+            Assert.True(Shown("LoginRegister"));
+
+            Run(s, "click CloseMessage", "click Login", "wait 1", "click ForgotPassword", "wait 1", "type ResetPasswordEmail ann@clinic.test", "click SubmitResetPassword", "wait 1");
+            Assert.True(Shown("MessageBox"));
+            Assert.Equal("Reset", State("ResetPasswordSteps"));
         }
     }
 }
