@@ -29,6 +29,11 @@ namespace IxroDor.Zalrofen
 
         }
 
+        private void OnDestroy()
+        {
+            SwipeManager.OnSwipeDetected -= SwipeManager_OnSwipeDetected;
+        }
+
         void SwipeManager_OnSwipeDetected(Swipe swipeDirection, Vector2 swipeVelocity) {
 
             if (DeviceScreenManager.DeviceMode == DeviceModeId.Tablet)

@@ -20,6 +20,11 @@ namespace IxroDor.Zalrofen
         {
             SwipeManager.OnSwipeDetected += new SwipeManager.OnSwipeDetectedHandler(SwipeManager_OnSwipeDetected);
         }
+
+        private void OnDestroy()
+        {
+            SwipeManager.OnSwipeDetected -= new SwipeManager.OnSwipeDetectedHandler(SwipeManager_OnSwipeDetected);
+        }
         class StepInteractionData
         {
             public int TimesRotatedRightCounter = 0;
