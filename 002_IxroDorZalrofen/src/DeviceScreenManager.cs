@@ -38,10 +38,12 @@ namespace IxroDor.Zalrofen
                 case ListeningModeId.None:
                     break;
                 case ListeningModeId.WaitingForPortait:
-                    IsScreenInPortaitMode();
+                    if (IsScreenInPortaitMode())
+                        ListeningMode = ListeningModeId.None;
                     break;
                 case ListeningModeId.WaitingForLandscape:
-                    IsScreenInLandscapeMode();
+                    if (IsScreenInLandscapeMode())
+                        ListeningMode = ListeningModeId.None;
                     break;
                 default:
                     break;
