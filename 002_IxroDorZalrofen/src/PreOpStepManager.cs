@@ -946,7 +946,7 @@ namespace IxroDor.Zalrofen
 
                             default:
                                 {
-                                    Debug.Log("Unknown HighlightUi:" + newStep.HighlightUi);
+                                    Debug.Log("Unknown HighlightUi:" + newStep.HighlightUi[i]);
                                 }
                                 break;
                         }
