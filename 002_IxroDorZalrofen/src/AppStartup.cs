@@ -121,7 +121,12 @@ namespace IxroDor.Zalrofen
 
                 var arguments = extras.Call<string>("getString", "arguments");
 
+                extras.Dispose();
             }
+
+            intent.Dispose();
+            currentActivity.Dispose();
+            unityPlayer.Dispose();
         }
 
         public void DelayedStart()

@@ -866,9 +866,13 @@ namespace UnityEngine
     }
 
     // A device with nothing to tell: every Java call answers with a default, or an empty object.
-    public class AndroidJavaObject
+    public class AndroidJavaObject : IDisposable
     {
         public AndroidJavaObject(string className, params object[] args)
+        {
+        }
+
+        public void Dispose()
         {
         }
 
