@@ -136,7 +136,10 @@ namespace UIFramework
 								_boundObject.cachedPointer = _boundObject.StateOwner.FindVariableId( _boundObject.VariableUniqueId );
 
 							if ( _boundObject.cachedPointer == null )
+							{
 								Debug.Log( "Failed to cache pointer for variable, either variable doesnt exist or there is a bug" );
+								return _value;
+							}
 
 							return ((UIStateVariable<T>)_boundObject.cachedPointer).Value;
 						}
@@ -236,7 +239,10 @@ namespace UIFramework
 								_boundObject.cachedPointer = _boundObject.StateOwner.FindVariableId( _boundObject.VariableUniqueId );
 
 							if ( _boundObject.cachedPointer == null )
+							{
 								Debug.Log( "Failed to cache pointer for variable, either variable doesnt exist or there is a bug" );
+								return;
+							}
 
 
 							if ( !((UIStateVariable<T>)_boundObject.cachedPointer).IsEqualTo( ref value ) )
@@ -333,7 +339,10 @@ namespace UIFramework
 							_boundObject.cachedPointer = _boundObject.StateOwner.FindVariableId( _boundObject.VariableUniqueId );
 						
 						if ( _boundObject.cachedPointer == null )
+						{
 							Debug.Log( "Failed to cache pointer for variable, either variable doesnt exist or there is a bug" );
+							return;
+						}
 
 
 						((UIStateVariable<T>)_boundObject.cachedPointer).SetValueOnly( newValue );
