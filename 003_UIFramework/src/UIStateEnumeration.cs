@@ -15,7 +15,7 @@ namespace UIFramework
 
 	    public void SetDefaultEnum( Type type, Enum value )
 		{
-			_DefaultType = value.GetType().FullName;
+			_DefaultType = value.GetType().AssemblyQualifiedName;
 			_DefaultValue = value.ToString();
 			EnumValue = _DefaultValue;
 			_defaultValue = value;
@@ -35,7 +35,7 @@ namespace UIFramework
 			{
 				Debug.LogWarning( "Enumeration type: " + _DefaultType + " no longer exists, you must set a new default type" );
 			}
-			else if ( !string.IsNullOrEmpty( EnumValue ) )			
+			else if ( !string.IsNullOrEmpty( EnumValue ) && Enum.IsDefined( type, EnumValue ) )			
 				_value = Enum.Parse( type, EnumValue, true ) as Enum;			
 			else
 			{
