@@ -64,9 +64,11 @@ namespace UIFramework {
         public string[] GetAllStates(bool showFirstAsDefault, string[] removeStates = null) {
             var r = new List<string>();
             for (int i = 0; i != States.Count; i++) {
-                r.Add(States[i].StateName);
+                if (removeStates == null || System.Array.IndexOf(removeStates, States[i].StateName) < 0) {
+                    r.Add(States[i].StateName);
+                }
             }
-            if (showFirstAsDefault) {
+            if (showFirstAsDefault && r.Count > 0 && r[0] == DefaultState) {
                 r[0] = r[0] + " (Default)";
             }
             return r.ToArray();
@@ -134,8 +136,14 @@ namespace UIFramework {
                     States[i].StateName = newStateName;
                     // rename my copies
                     if (IsControllerOfSelf()) {
-                        for (int j = 0; j < StateManagedObjects.Count; j++)
-                            StateManagedObjects[j].RenameStateTo(currentStateName, newStateName);
+                        for (int j = 0; j < StateManagedObjects.Count; j++) {
+                            if (StateManagedObjects[j] == null) {
+                                StateManagedObjects.RemoveAt(j);
+                                j--;
+                            } else {
+                                StateManagedObjects[j].RenameStateTo(currentStateName, newStateName);
+                            }
+                        }
                     }
                 }
             }
@@ -239,7 +247,12 @@ namespace UIFramework {
 
             // create on all state managed objects
             for (int i = 0; i < StateManagedObjects.Count; i++) {
-                StateManagedObjects[i].CreateStateForSelfAndStateManaged(newName);
+                if (StateManagedObjects[i] == null) {
+                    StateManagedObjects.RemoveAt(i);
+                    i--;
+                } else {
+                    StateManagedObjects[i].CreateStateForSelfAndStateManaged(newName);
+                }
             }
             return r;
         }
@@ -295,14 +308,14 @@ namespace UIFramework {
 
             // Handle setup with parent state manager:
             if (Controller != null && newStateManager != this) {
+                // set and create default state
+                newDefaultState.StateName = Controller.States[0].StateName;
+                newDefaultState.UniqueId = Controller.States[0].UniqueId;
                 // create all states available from controller
                 for (int i = 1; i < Controller.States.Count; i++) {
                     var resultState = CreateStateForSelfAndStateManaged(Controller.States[i].StateName);
                     resultState.UniqueId = Controller.States[i].UniqueId;
                 }
-                // set and create default state
-                newDefaultState.StateName = Controller.States[0].StateName;
-                newDefaultState.UniqueId = Controller.States[0].UniqueId;
             }
 
             // apply changes:

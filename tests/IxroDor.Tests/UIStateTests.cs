@@ -80,5 +80,17 @@ namespace IxroDor.Tests
 
             Assert.Equal(pressed.Value, icon.GetComponent<Image>().color);
         }
+
+        [Fact]
+        public void JoiningAControllerWithAStateNamedAsTheLocalDefault_CopiesItsStates()
+        {
+            UIStateManager controller = Kit.States(label, "Idle", "Normal");
+            UIStateManager iconStates = Kit.States(icon, "Normal");
+
+            iconStates.ChangeStateManagerTo(controller);
+
+            Assert.Equal(new[] { "Idle", "Normal" }, iconStates.GetAllStates(false));
+            Assert.Equal(controller.States[1].UniqueId, iconStates.States[1].UniqueId);
+        }
     }
 }
