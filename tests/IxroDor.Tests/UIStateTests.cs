@@ -11,7 +11,7 @@ namespace IxroDor.Tests
     // An enum of another assembly than the UI framework's, as a project's own enums are.
     public enum Side { Left, Right }
 
-    // The state manager and its variables as the editor leaves them: states renamed, deleted or joined to a
+    // The state manager and its variables as the editor leaves them: states deleted or joined to a
     // controller, and enumerations saved and loaded again.
     public class UIStateTests
     {
