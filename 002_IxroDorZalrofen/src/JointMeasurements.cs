@@ -190,7 +190,7 @@ namespace IxroDor.Zalrofen {
                     return false;
             }
             else {
-                if (value >= 0) {
+                if (value <= 0) {
                     return true;
                 }
                 else
@@ -300,6 +300,8 @@ namespace IxroDor.Zalrofen {
 
             foreach (var line in lines) {
                 var split = line.Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries);
+                if (split.Length == 0)
+                    continue;
                 int stepId = int.Parse(split[0]);
                 if (lastStepId == stepId)
                     subStepId++;

@@ -320,6 +320,30 @@ namespace IxroDor.Tests
             Assert.StartsWith("Test step 3: ", Text("CardTitle"));
         }
 
+        [Fact]
+        public void MeasurementsTable_EndingInANewLineIsRead()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ixrodor-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            string[] first = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Resources", "CustomMeasurements.csv"))[0].Split(',');
+            File.WriteAllText(Path.Combine(folder, "CustomMeasurements.csv"), string.Join(",", first) + "\n");
+            Resources.Folders.Insert(0, folder);
+            var m = new JointMeasurements { CustomStepId = int.Parse(first[0]) };
+            m.Init();
+            Resources.Folders.Remove(folder);
+            m.SetCustomValuesForStepAndAction(true);
+            Assert.Equal(float.Parse(first[1]), m.CustomTibialRDMedial);
+        }
+
+        [Fact]
+        public void TibialRotation_PositiveIsInternalByEveryCheck()
+        {
+            JointMeasurements m = new JointMeasurements();
+            Assert.Equal("Internal", m.GetExternalInternal(3f, BoneType.Tibia));
+            Assert.False(m.IsValueExternal(3f, BoneType.Tibia));
+            Assert.True(m.IsValueExternal(-3f, BoneType.Tibia));
+        }
+
         class FloatComparer : System.Collections.Generic.IEqualityComparer<float>
         {
             public bool Equals(float a, float b) { return Mathf.Abs(a - b) < 0.01f; }
