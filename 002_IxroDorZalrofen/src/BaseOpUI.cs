@@ -407,7 +407,7 @@ namespace IxroDor.Zalrofen
 
         public float GetDistanceBetweenPlaneAndPoint(Vector3 planePoint, Vector3 planeNormal, Vector3 point, Collider coll)
         {
-            var plane = new Plane(planePoint, planeNormal);
+            var plane = new Plane(planeNormal, planePoint);
             var ray = new Ray(point, planeNormal);
             var rayInv = new Ray(point, -planeNormal);
 
@@ -431,7 +431,7 @@ namespace IxroDor.Zalrofen
             var ray2 = new Ray(new Vector3(0.2202877f, -0.07453715f, -0.1712279f), Vector3.up);
             float testRes = 0.0f;
             plane2.Raycast(ray2, out testRes);
-            var plane = new Plane(planePoint, -planeNormal);
+            var plane = new Plane(-planeNormal, planePoint);
             var ray = new Ray(point, -planeNormal);
             UnityEngine.Debug.Log(planePoint);
             UnityEngine.Debug.Log(point);
@@ -454,8 +454,8 @@ namespace IxroDor.Zalrofen
 
         protected float GetDistanceBetween2Planes(Vector3 pointA, Vector3 normalA, Vector3 pointB, Vector3 normalB)
         {
-            var planeA = new Plane(pointA, normalA);
-            var planeB = new Plane(pointB, normalB);
+            var planeA = new Plane(normalA, pointA);
+            var planeB = new Plane(normalB, pointB);
 
             float enter = 0.0f;
 

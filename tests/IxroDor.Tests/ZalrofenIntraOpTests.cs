@@ -336,6 +336,17 @@ namespace IxroDor.Tests
         }
 
         [Fact]
+        public void DistanceHelpers_MeasureAlongTheNormal()
+        {
+            BaseOpUI ui = new GameObject("Ui").AddComponent<BaseOpUI>();
+            Func<string, object[], float> call = (name, args) => (float)typeof(BaseOpUI).GetMethod(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance,
+                null, args.Select(a => a.GetType()).ToArray(), null).Invoke(ui, args);
+            // The plane through (2, 1, 0) facing up: a point at height 3 stands 2 over it, a plane at height 5 stands 4 over it.
+            Assert.Equal(2f, call("GetDistanceBetweenPlaneAndPoint", new object[] { new Vector3(2f, 1f, 0f), Vector3.up, new Vector3(1f, 3f, 2f) }), 4);
+            Assert.Equal(4f, call("GetDistanceBetween2Planes", new object[] { new Vector3(2f, 1f, 0f), Vector3.up, new Vector3(0f, 5f, 3f), Vector3.up }), 4);
+        }
+
+        [Fact]
         public void TibialRotation_PositiveIsInternalByEveryCheck()
         {
             JointMeasurements m = new JointMeasurements();
