@@ -31,6 +31,8 @@ namespace IxroDor.Zalrofen
         #region Textboxes at top
 
         private float currentTextboxLimbFlexionAngle = 0f;
+        private Coroutine limbFlexionCounter;
+        private Coroutine limbVarusCounter;
         public TextMeshProUGUI LimbFlexion;
         public TextMeshProUGUI LimbFlexionName;
         public UIImage LimbFlexionBoxBg;
@@ -1004,10 +1006,13 @@ namespace IxroDor.Zalrofen
             }
             if (CapturedTextValueBottomLeft.gameObject.activeInHierarchy)
             {
-                Color originalColour = LeftMidMid.color;
-                originalColour.a = 0.5f;
-                LeftMidMid.color = originalColour;
-                RightMidMid.color = originalColour;
+                if (IsAngleFlexionSubView)
+                {
+                    Color originalColour = LeftMidMid.color;
+                    originalColour.a = 0.5f;
+                    LeftMidMid.color = originalColour;
+                    RightMidMid.color = originalColour;
+                }
                 ShowIntegerStyleNumber(CapturedTextValueBottomLeft, feIntraop.LastSetCaptureBox_FlexionM, "mm");
                 ShowIntegerStyleNumber(CapturedTextValueBottomRight, feIntraop.LastSetCaptureBox_FlexionL, "mm");
             }
@@ -1044,8 +1049,10 @@ namespace IxroDor.Zalrofen
 
 
 
-            StartCoroutine(SpeedometerChange(currentTextboxLimbFlexionAngle, limblfv, LimbFlexion, Color.white, false, true, false, true));
-            StartCoroutine(SpeedometerChange(ms_limblfv, limblfv2, LimbVarus, new Color(1f, 1f, 1f, LimbVarus.color.a), true, false, false));
+            if (limbFlexionCounter != null) StopCoroutine(limbFlexionCounter);
+            if (limbVarusCounter != null) StopCoroutine(limbVarusCounter);
+            limbFlexionCounter = StartCoroutine(SpeedometerChange(currentTextboxLimbFlexionAngle, limblfv, LimbFlexion, Color.white, false, true, false, true));
+            limbVarusCounter = StartCoroutine(SpeedometerChange(ms_limblfv, limblfv2, LimbVarus, new Color(1f, 1f, 1f, LimbVarus.color.a), true, false, false));
 
             float capturedJointValueAFemur = 0;
             float capturedJointValueAFemur2 = 0;

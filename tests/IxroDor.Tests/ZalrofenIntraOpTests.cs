@@ -321,6 +321,16 @@ namespace IxroDor.Tests
         }
 
         [Fact]
+        public void Test_ResetWhileTheFlexionCounterRunsShowsTheExtendedKnee()
+        {
+            Session s = StartTest();
+            Run(s, "click CloseCard", "click ButtonChangeView", "wait 3", "click Reset", "wait 0.2", "click ButtonChangeView", "wait 1.3");
+            // The knee is bent and its angle still counts up when Reset straightens it: the older count stops.
+            Run(s, "click Reset", "wait 4");
+            Assert.Equal("0°", Text("LimbFlexion"));
+        }
+
+        [Fact]
         public void MeasurementsTable_EndingInANewLineIsRead()
         {
             string folder = Path.Combine(Path.GetTempPath(), "ixrodor-" + Guid.NewGuid());
