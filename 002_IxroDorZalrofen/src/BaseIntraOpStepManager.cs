@@ -108,11 +108,11 @@ namespace IxroDor.Zalrofen
         {
             ResetModelPositionRotation(DefaultModelRotationSpeed, IntraOpUIRef.BestUpdatedLimpVarus);
             JointMeasurements.Instance.MeasureDistances(IntraOpUIRef, IntraOpUIRef.BestUpdatedLimpVarus);
-            FlexionExtensionMeasurements.Instance.UpdateExtension(IntraOpUIRef.BestUpdatedLimpVarus, JointMeasurements.Instance);
+            FlexionExtensionMeasurements.Instance.UpdateFlexion(IntraOpUIRef.BestUpdatedLimpVarus, JointMeasurements.Instance);
 
             ResetModelPositionRotation(IntraOpUIRef.MinFlxAngle, IntraOpUIRef.BestUpdatedLimpVarus);
             JointMeasurements.Instance.MeasureDistances(IntraOpUIRef, IntraOpUIRef.BestUpdatedLimpVarus);
-            FlexionExtensionMeasurements.Instance.UpdateFlexion(IntraOpUIRef.BestUpdatedLimpVarus, JointMeasurements.Instance);
+            FlexionExtensionMeasurements.Instance.UpdateExtension(IntraOpUIRef.BestUpdatedLimpVarus, JointMeasurements.Instance);
         }
 
         public override void SetDefault()

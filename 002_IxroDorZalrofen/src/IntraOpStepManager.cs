@@ -82,6 +82,7 @@ namespace IxroDor.Zalrofen
 
             StepInteractions = new StepInteractionData();
             StepHistory.Clear();
+            StepSnapshotAtStart = null;
 
 
             Next();
