@@ -320,6 +320,51 @@ namespace IxroDor.Tests
             Assert.StartsWith("Test step 3: ", Text("CardTitle"));
         }
 
+        [Fact]
+        public void Test_ResetWhileTheFlexionCounterRunsShowsTheExtendedKnee()
+        {
+            Session s = StartTest();
+            Run(s, "click CloseCard", "click ButtonChangeView", "wait 3", "click Reset", "wait 0.2", "click ButtonChangeView", "wait 1.3");
+            // The knee is bent and its angle still counts up when Reset straightens it: the older count stops.
+            Run(s, "click Reset", "wait 4");
+            Assert.Equal("0°", Text("LimbFlexion"));
+        }
+
+        [Fact]
+        public void MeasurementsTable_EndingInANewLineIsRead()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ixrodor-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            string[] first = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Resources", "CustomMeasurements.csv"))[0].Split(',');
+            File.WriteAllText(Path.Combine(folder, "CustomMeasurements.csv"), string.Join(",", first) + "\n");
+            Resources.Folders.Insert(0, folder);
+            var m = new JointMeasurements { CustomStepId = int.Parse(first[0]) };
+            m.Init();
+            Resources.Folders.Remove(folder);
+            m.SetCustomValuesForStepAndAction(true);
+            Assert.Equal(float.Parse(first[1]), m.CustomTibialRDMedial);
+        }
+
+        [Fact]
+        public void DistanceHelpers_MeasureAlongTheNormal()
+        {
+            BaseOpUI ui = new GameObject("Ui").AddComponent<BaseOpUI>();
+            Func<string, object[], float> call = (name, args) => (float)typeof(BaseOpUI).GetMethod(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance,
+                null, args.Select(a => a.GetType()).ToArray(), null).Invoke(ui, args);
+            // The plane through (2, 1, 0) facing up: a point at height 3 stands 2 over it, a plane at height 5 stands 4 over it.
+            Assert.Equal(2f, call("GetDistanceBetweenPlaneAndPoint", new object[] { new Vector3(2f, 1f, 0f), Vector3.up, new Vector3(1f, 3f, 2f) }), 4);
+            Assert.Equal(4f, call("GetDistanceBetween2Planes", new object[] { new Vector3(2f, 1f, 0f), Vector3.up, new Vector3(0f, 5f, 3f), Vector3.up }), 4);
+        }
+
+        [Fact]
+        public void TibialRotation_PositiveIsInternalByEveryCheck()
+        {
+            JointMeasurements m = new JointMeasurements();
+            Assert.Equal("Internal", m.GetExternalInternal(3f, BoneType.Tibia));
+            Assert.False(m.IsValueExternal(3f, BoneType.Tibia));
+            Assert.True(m.IsValueExternal(-3f, BoneType.Tibia));
+        }
+
         class FloatComparer : System.Collections.Generic.IEqualityComparer<float>
         {
             public bool Equals(float a, float b) { return Mathf.Abs(a - b) < 0.01f; }
