@@ -34,6 +34,11 @@ namespace IxroDor.Pka
 
         public int CurrentFlexionAngle()
         {
+            // a set of fewer angles may have become active since the marker moved: it stops at that set's last angle
+            while (_graphPoints.GetAngleIndexFromInSetIndex(_inSetIndex) == -1)
+            {
+                MoveToPrevious();
+            }
             return _graphPoints.GetAngleVal(_graphPoints.GetAngleIndexFromInSetIndex(_inSetIndex));
         }
 

@@ -309,6 +309,14 @@ namespace IxroDor.Tests
             Run("click Done");
             Assert.Equal(new[] { "10 º", "30 º", "60 º", "90 º" }, Enumerable.Range(0, 4).Select(i => T("Row " + i + "/Title")));
             Assert.False(Any("Row 4").activeSelf);
+
+            var graphHelper = UnityEngine.Object.FindObjectOfType<GraphHelper>();
+            graphHelper.SetAngleSet(0);
+            Run("click Flexion Next");
+            Assert.Equal("120°", T("FlexionText"));
+            graphHelper.SetAngleSet(2);
+            Run("click Flexion Next");
+            Assert.Equal("90°", T("FlexionText"));
         }
 
         [Fact]
