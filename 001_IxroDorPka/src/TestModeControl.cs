@@ -181,11 +181,12 @@ namespace IxroDor.Pka
                 Sections[6] = "Extension :";
             else
                 Sections[6] = "Flexion :";
-            scores[6] = (float)Math.Abs(Math.Round(scores[6], 1));
+            scores[6] = (float)Math.Round(scores[6], 1);
             if (scores[6] < -12 || scores[6] > 10)
                 passes[6] = false;
             else
                 passes[6] = true;
+            scores[6] = Math.Abs(scores[6]);
 
             scores[7] = _extub.GetProudness(false);
             scores[7] = (float)Math.Round(scores[7], 1);

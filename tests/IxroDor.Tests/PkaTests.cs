@@ -320,6 +320,18 @@ namespace IxroDor.Tests
         }
 
         [Fact]
+        public void TestMode_FemurFlexionPastTenDegrees_PassesUpToTwelve()
+        {
+            Start(3, "--test");
+            Run("click Intro Close", "click Switch", "wait 1");
+            Press("Rotate Right", 13);
+            Run("click Done");
+            Assert.Equal("Flexion :", T("Row 6/Title"));
+            Assert.Equal("11.0 °", T("Row 6/Value"));
+            Assert.True(Any("Row 6").transform.Find("Tick").gameObject.activeSelf);
+        }
+
+        [Fact]
         public void StepPrevious_OnTheFirstStep_ReturnsToSlide3()
         {
             Start(0, "--learn");
