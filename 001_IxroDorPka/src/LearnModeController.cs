@@ -306,7 +306,7 @@ namespace IxroDor.Pka
             GetComponent<Image>().raycastTarget = false;
             int i = 0;
             buttons.ForEach(b => {
-                var go = UnityEngine.Object.Instantiate(b.gameObject, b.transform.parent);
+                var go = UnityEngine.Object.Instantiate(b.gameObject, _clonedButtonsParent);
                 clonedObjects.Add(go);
                 go.transform.position = b.transform.position;
                 var button = go.GetComponent<Button>();
