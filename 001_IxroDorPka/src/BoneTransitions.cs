@@ -78,13 +78,13 @@ namespace IxroDor.Pka
             // Check if we're switching to Tibia or Femur.
             if (currentlyActive.name.Equals("Tibia"))
             {                                                                       // We're switching to Tibia.
-                targetYPosition = (_bonesRectTransform.rect.yMin -
-                                   _tibiaRectTransform.rect.height) / 2;            // Set Tibia's target position to below the Bone canvas top.                                  
+                targetYPosition = _bonesRectTransform.rect.yMin -
+                                  _tibiaRectTransform.rect.height / 2;             // Set Tibia's target position to below the Bone canvas top.                                  
             }
             else
             {                                                                       // We're switching to Femur.
-                targetYPosition = (_bonesRectTransform.rect.yMax +
-                                   _femurRectTransform.rect.height) / 2;            // Set Femur's target position to above the Bone canvas top.                                  
+                targetYPosition = _bonesRectTransform.rect.yMax +
+                                  _femurRectTransform.rect.height / 2;             // Set Femur's target position to above the Bone canvas top.                                  
             }
 
             while (currentlyActive.name.Equals("Tibia")
