@@ -309,6 +309,26 @@ namespace IxroDor.Tests
             Run("click Done");
             Assert.Equal(new[] { "10 º", "30 º", "60 º", "90 º" }, Enumerable.Range(0, 4).Select(i => T("Row " + i + "/Title")));
             Assert.False(Any("Row 4").activeSelf);
+
+            var graphHelper = UnityEngine.Object.FindObjectOfType<GraphHelper>();
+            graphHelper.SetAngleSet(0);
+            Run("click Flexion Next");
+            Assert.Equal("120°", T("FlexionText"));
+            graphHelper.SetAngleSet(2);
+            Run("click Flexion Next");
+            Assert.Equal("90°", T("FlexionText"));
+        }
+
+        [Fact]
+        public void TestMode_FemurFlexionPastTenDegrees_PassesUpToTwelve()
+        {
+            Start(3, "--test");
+            Run("click Intro Close", "click Switch", "wait 1");
+            Press("Rotate Right", 13);
+            Run("click Done");
+            Assert.Equal("Flexion :", T("Row 6/Title"));
+            Assert.Equal("11.0 °", T("Row 6/Value"));
+            Assert.True(Any("Row 6").transform.Find("Tick").gameObject.activeSelf);
         }
 
         [Fact]
