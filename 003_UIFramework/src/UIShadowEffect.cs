@@ -92,7 +92,7 @@ namespace UIFramework {
             if (activeState.ShadowEnabled.Value == true)
             {
                 var activeTransition = GetComponent<UITransitionManager>();
-                if (activeTransition != null && activeTransition.ActiveTransition == null) {
+                if (activeTransition == null || activeTransition.ActiveTransition == null) {
                     TransitionActiveColor = activeState.ShadowColor.Value;
                     TransitionActiveDistance = activeState.ShadowDistance.Value;
                 }

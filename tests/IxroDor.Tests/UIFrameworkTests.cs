@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using IxroDor.Player;
 using UIFramework;
 using UnityEngine;
@@ -139,6 +140,24 @@ namespace IxroDor.Tests
 
             Assert.Equal(0.4f, icon.GetComponent<Image>().color.a, 3);
             Assert.Equal(0.5f, label.GetComponent<CanvasRenderer>().GetAlpha(), 3);
+        }
+
+        [Fact]
+        public void AShadowWithoutTransitionsIsDrawnAsItsStateSays()
+        {
+            PlayerLoop.Loading(() => Kit.Owner<UIShadowEffect>(icon));
+            UIShadowEffectState state = icon.GetComponent<UIShadowEffect>().DefaultState;
+            state.ShadowEnabled.Value = true;
+            state.ShadowDistance.Value = new Vector2(4f, -4f);
+            var mesh = new VertexHelper();
+            mesh.AddUIVertexTriangleStream(new List<UIVertex> { new UIVertex { color = new Color32(255, 255, 255, 255) } });
+
+            icon.GetComponent<UIShadowEffect>().ModifyMesh(mesh);
+
+            var drawn = new List<UIVertex>();
+            mesh.GetUIVertexStream(drawn);
+            Assert.Equal(new Vector3(4f, -4f, 0f), drawn[0].position);
+            Assert.Equal(state.ShadowColor.Value.a, drawn[0].color.a / 255f, 2);
         }
 
         [Fact]
