@@ -59,6 +59,7 @@ namespace UIFramework
             this.ApplyModifiedRichText(settings.SupportRichText.Value);
             this.ApplyModifiedText(settings.Text.Value);
             this.ApplyModifiedFontSize(settings.FontSize.Value);
+            this.ApplyModifiedLineSpacing(settings.LineSpacing.Value);
             this.ApplyModifiedFont((Font)settings.Font.Value);
             this.ApplyModifiedFontStyle((FontStyle)settings.FontStyle.Value);
         }
@@ -134,7 +135,7 @@ namespace UIFramework
             UIHelpers.GetAggegatedLayerAlpha(ref myLayerAlpha, this.transform);
             float alphaAggregate = myLayerAlpha;
 
-            Color colorToSetOnText = new Color(valueColor.r, valueColor.g, valueColor.b, 1f);
+            Color colorToSetOnText = new Color(valueColor.r, valueColor.g, valueColor.b, valueColor.a * alphaAggregate);
 
             var text = GetComponent<UnityEngine.UI.Text>();
             if (text != null)
@@ -142,7 +143,7 @@ namespace UIFramework
                 text.color = colorToSetOnText;
             }
 
-            GetComponent<CanvasRenderer>().SetAlpha(valueColor.a * alphaAggregate);
+            GetComponent<CanvasRenderer>().SetAlpha(1f);
         }
     }
 }

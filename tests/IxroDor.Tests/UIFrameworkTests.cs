@@ -139,7 +139,20 @@ namespace IxroDor.Tests
             label.transform.parent.GetComponent<UIAppearence>().LayerAlpha = 0.5f;
 
             Assert.Equal(0.4f, icon.GetComponent<Image>().color.a, 3);
-            Assert.Equal(0.5f, label.GetComponent<CanvasRenderer>().GetAlpha(), 3);
+            Assert.Equal(0.5f, Text.color.a, 3);
+        }
+
+        [Fact]
+        public void AfterATransition_AColourChangeShowsTheStatesAlphaOnce()
+        {
+            Kit.Set(label.GetComponent<UIText>().GetState("Hidden").ColorAlpha, 0.5f);
+            Kit.Transition(label, "Normal", "Hidden", 0.5f, 0f, UITransitionTypeId.Linear);
+            label.GetComponent<UITransitionManager>().TransitionTo("Hidden");
+            PlayerLoop.Run(0.6f);
+
+            label.GetComponent<UIText>().GetState("Hidden").Color.Value = Color.green;
+
+            Assert.Equal(0.5f, Text.color.a * label.GetComponent<CanvasRenderer>().GetAlpha(), 3);
         }
 
         [Fact]
