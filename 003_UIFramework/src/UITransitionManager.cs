@@ -269,7 +269,7 @@ namespace UIFramework
         {
             for (int i=0;i<myTransitions.Count;i++)
             {
-                if ((myTransitions[i].From == fromState.UniqueId) || (myTransitions[i].To == toState.UniqueId))
+                if ((myTransitions[i].From == fromState.UniqueId) && (myTransitions[i].To == toState.UniqueId))
                 {
                     myTransitions.RemoveAt(i);
                     return;

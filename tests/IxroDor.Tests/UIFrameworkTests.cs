@@ -156,6 +156,22 @@ namespace IxroDor.Tests
         }
 
         [Fact]
+        public void RemovingATransitionRemovesThatPairsOnly()
+        {
+            UIMasterState normal = labelStates.GetState("Normal"), hidden = labelStates.GetState("Hidden");
+            UIMasterState pressed = new UIMasterState("Pressed", labelStates.StateReferenceCounter++);
+            Kit.Add<UITransitionManager>(label).CreateTransitionsForState(normal, pressed);
+            Kit.Transition(label, "Normal", "Hidden", 1f);
+            UITransitionManager transitions = label.GetComponent<UITransitionManager>();
+
+            transitions.RemoveTransitionsForState(normal, hidden);
+
+            Assert.True(transitions.HasTransitionBetweenStates(normal.UniqueId, pressed.UniqueId));
+            transitions.TransitionTo("Hidden");
+            Assert.False(transitions.IsInTransition());
+        }
+
+        [Fact]
         public void AShadowWithoutTransitionsIsDrawnAsItsStateSays()
         {
             PlayerLoop.Loading(() => Kit.Owner<UIShadowEffect>(icon));
