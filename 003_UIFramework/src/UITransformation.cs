@@ -106,8 +106,8 @@ namespace UIFramework
             else
             {
                 verticalAlign = UIVerticalAlignmentId.Top;
-                anchorMin.y = 0;
-                anchorMax.y = 0;
+                anchorMin.y = 1;
+                anchorMax.y = 1;
             }
 
 
@@ -145,21 +145,21 @@ namespace UIFramework
 
 
 
-            UIVerticalAlignmentId verticalPivot = UIVerticalAlignmentId.Custom;
+            UIVerticalPivotAlignmentId verticalPivot = UIVerticalPivotAlignmentId.Custom;
             if (pivot.y == 0)
             {
-                verticalPivot = UIVerticalAlignmentId.Bottom;
+                verticalPivot = UIVerticalPivotAlignmentId.Bottom;
             }
             else if (pivot.y == .5f)
             {
-                verticalPivot = UIVerticalAlignmentId.Middle;
+                verticalPivot = UIVerticalPivotAlignmentId.Middle;
             }
             else if (pivot.y == 1)
             {
-                verticalPivot = UIVerticalAlignmentId.Top;
+                verticalPivot = UIVerticalPivotAlignmentId.Top;
             }
             myState.VerticalPivot.SetValue((Enum)verticalPivot);
-            if (verticalPivot == UIVerticalAlignmentId.Custom)
+            if (verticalPivot == UIVerticalPivotAlignmentId.Custom)
             {
                 myState.CustomVerticalPivot.SetValue(1-pivot.y);
             }
@@ -243,8 +243,8 @@ namespace UIFramework
             else
             {
                 verticalAlign = UIVerticalAlignmentId.Top;
-                rectTransform.anchorMin = new Vector2(rectTransform.anchorMin.x, 0f);
-                rectTransform.anchorMax = new Vector2(rectTransform.anchorMax.x, 0f);
+                rectTransform.anchorMin = new Vector2(rectTransform.anchorMin.x, 1f);
+                rectTransform.anchorMax = new Vector2(rectTransform.anchorMax.x, 1f);
             }
 
 
@@ -311,6 +311,10 @@ namespace UIFramework
                         horizontalPivot = UIHorizontaPivotAlignmentId.Right;
                     }
                     activeState.HorizontaPivot.SetValueOnly(horizontalPivot);
+                    if (horizontalPivot == UIHorizontaPivotAlignmentId.Custom)
+                    {
+                        activeState.CustomHorizontalPivot.SetValueOnly(rectTransform.pivot.x);
+                    }
                 }
             }
 
@@ -337,6 +341,10 @@ namespace UIFramework
                         verticalPivot = UIVerticalPivotAlignmentId.Top;
                     }
                     activeState.VerticalPivot.SetValueOnly(verticalPivot);
+                    if (verticalPivot == UIVerticalPivotAlignmentId.Custom)
+                    {
+                        activeState.CustomVerticalPivot.SetValueOnly(1 - rectTransform.pivot.y);
+                    }
                 }                
             }
 

@@ -172,6 +172,26 @@ namespace IxroDor.Tests
         }
 
         [Fact]
+        public void LayoutTakenFromTheRect_KeepsItsAnchorsSideAndItsPivot()
+        {
+            UITransformation layout = label.GetComponent<UITransformation>();
+            LabelRect.anchorMin = new Vector2(0f, 0.3f);
+            LabelRect.anchorMax = new Vector2(1f, 0.3f);
+            LabelRect.pivot = new Vector2(0.25f, 0.2f);
+
+            layout.SetRectTransformToActiveState();
+            Assert.Equal(UIVerticalAlignmentId.Top, (UIVerticalAlignmentId)layout.DefaultState.VerticalAlignment.Value);
+            Assert.Equal(1f, LabelRect.anchorMin.y);
+            labelStates.SetActiveState("Hidden");
+            Assert.Equal(0.25f, LabelRect.pivot.x, 3);
+            Assert.Equal(0.2f, LabelRect.pivot.y, 3);
+
+            layout.ResetTo(Vector3.one, Vector3.zero, new Vector2(0.5f, 0.3f), new Vector2(200f, 50f), Vector2.zero, Vector2.zero,
+                Vector3.zero, Vector2.zero, Vector2.zero);
+            Assert.Equal(UIVerticalPivotAlignmentId.Custom, (UIVerticalPivotAlignmentId)layout.GetActiveState().VerticalPivot.Value);
+        }
+
+        [Fact]
         public void AShadowWithoutTransitionsIsDrawnAsItsStateSays()
         {
             PlayerLoop.Loading(() => Kit.Owner<UIShadowEffect>(icon));
