@@ -148,7 +148,11 @@ namespace UIFramework
                 case UIMaterialEffectId.Custom: newMaterial = CustomMaterial.Value as Material;break;
                 case UIMaterialEffectId.Grayscale: 
                     newMaterial = Resources.Load<Material>("UIFrameworkEffects/GrayscaleMaterial");
-                    OnModifiedGrayscaleEffect();
+                    if (newMaterial != null)
+                    {
+                        // each graphic takes its own copy, so that its amount is its own and the asset stays as it is
+                        newMaterial = new Material(newMaterial);
+                    }
                     break;
             }
             
@@ -164,6 +168,7 @@ namespace UIFramework
             {
                 StateOwner.GetComponent<RawImage>().material = newMaterial;
             }
+            OnModifiedGrayscaleEffect();
         }
 
         public Material GetMaterialFromGraphic()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using IxroDor.Player;
 using UIFramework;
 using UnityEngine;
@@ -207,6 +208,25 @@ namespace IxroDor.Tests
             mesh.GetUIVertexStream(drawn);
             Assert.Equal(new Vector3(4f, -4f, 0f), drawn[0].position);
             Assert.Equal(state.ShadowColor.Value.a, drawn[0].color.a / 255f, 2);
+        }
+
+        [Fact]
+        public void GrayscaleTakesItsAmountOnItsOwnMaterial()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "IxroDorUIFrameworkTests");
+            Directory.CreateDirectory(Path.Combine(folder, "UIFrameworkEffects"));
+            File.WriteAllText(Path.Combine(folder, "UIFrameworkEffects", "GrayscaleMaterial.mat"), "UI/Grayscale");
+            Resources.Folders.Add(folder);
+            PlayerLoop.Loading(() => Kit.Owner<UIMaterialEffects>(icon));
+            UIMaterialEffectState state = icon.GetComponent<UIMaterialEffects>().DefaultState;
+            state.GrayscaleAmount.Value = 0.7f;
+
+            state.ActiveEffectId.Value = UIMaterialEffectId.Grayscale;
+            Resources.Folders.Remove(folder);
+
+            Assert.Equal("UI/Grayscale", icon.GetComponent<Image>().material.shader.name);
+            Assert.Equal(0.7f, icon.GetComponent<Image>().material.GetFloat("_EffectAmount"), 3);
+            Assert.Equal(0f, icon.GetComponent<Image>().defaultMaterial.GetFloat("_EffectAmount"));
         }
 
         [Fact]
