@@ -113,8 +113,9 @@ namespace UIFramework
                 return;
             }
             
-            ImageType.Value = newId;
             StateOwner.GetComponent<UIImage>().SetImageComponentsBasedOnType(newId);
+            ImageType.Value = newId;
+            OnModifiedColor();
         }
         
         /// <summary>
