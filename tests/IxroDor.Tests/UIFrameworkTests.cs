@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using IxroDor.Player;
 using UIFramework;
 using UnityEngine;
@@ -138,7 +140,93 @@ namespace IxroDor.Tests
             label.transform.parent.GetComponent<UIAppearence>().LayerAlpha = 0.5f;
 
             Assert.Equal(0.4f, icon.GetComponent<Image>().color.a, 3);
-            Assert.Equal(0.5f, label.GetComponent<CanvasRenderer>().GetAlpha(), 3);
+            Assert.Equal(0.5f, Text.color.a, 3);
+        }
+
+        [Fact]
+        public void AfterATransition_AColourChangeShowsTheStatesAlphaOnce()
+        {
+            Kit.Set(label.GetComponent<UIText>().GetState("Hidden").ColorAlpha, 0.5f);
+            Kit.Transition(label, "Normal", "Hidden", 0.5f, 0f, UITransitionTypeId.Linear);
+            label.GetComponent<UITransitionManager>().TransitionTo("Hidden");
+            PlayerLoop.Run(0.6f);
+
+            label.GetComponent<UIText>().GetState("Hidden").Color.Value = Color.green;
+
+            Assert.Equal(0.5f, Text.color.a * label.GetComponent<CanvasRenderer>().GetAlpha(), 3);
+        }
+
+        [Fact]
+        public void RemovingATransitionRemovesThatPairsOnly()
+        {
+            UIMasterState normal = labelStates.GetState("Normal"), hidden = labelStates.GetState("Hidden");
+            UIMasterState pressed = new UIMasterState("Pressed", labelStates.StateReferenceCounter++);
+            Kit.Add<UITransitionManager>(label).CreateTransitionsForState(normal, pressed);
+            Kit.Transition(label, "Normal", "Hidden", 1f);
+            UITransitionManager transitions = label.GetComponent<UITransitionManager>();
+
+            transitions.RemoveTransitionsForState(normal, hidden);
+
+            Assert.True(transitions.HasTransitionBetweenStates(normal.UniqueId, pressed.UniqueId));
+            transitions.TransitionTo("Hidden");
+            Assert.False(transitions.IsInTransition());
+        }
+
+        [Fact]
+        public void LayoutTakenFromTheRect_KeepsItsAnchorsSideAndItsPivot()
+        {
+            UITransformation layout = label.GetComponent<UITransformation>();
+            LabelRect.anchorMin = new Vector2(0f, 0.3f);
+            LabelRect.anchorMax = new Vector2(1f, 0.3f);
+            LabelRect.pivot = new Vector2(0.25f, 0.2f);
+
+            layout.SetRectTransformToActiveState();
+            Assert.Equal(UIVerticalAlignmentId.Top, (UIVerticalAlignmentId)layout.DefaultState.VerticalAlignment.Value);
+            Assert.Equal(1f, LabelRect.anchorMin.y);
+            labelStates.SetActiveState("Hidden");
+            Assert.Equal(0.25f, LabelRect.pivot.x, 3);
+            Assert.Equal(0.2f, LabelRect.pivot.y, 3);
+
+            layout.ResetTo(Vector3.one, Vector3.zero, new Vector2(0.5f, 0.3f), new Vector2(200f, 50f), Vector2.zero, Vector2.zero,
+                Vector3.zero, Vector2.zero, Vector2.zero);
+            Assert.Equal(UIVerticalPivotAlignmentId.Custom, (UIVerticalPivotAlignmentId)layout.GetActiveState().VerticalPivot.Value);
+        }
+
+        [Fact]
+        public void AShadowWithoutTransitionsIsDrawnAsItsStateSays()
+        {
+            PlayerLoop.Loading(() => Kit.Owner<UIShadowEffect>(icon));
+            UIShadowEffectState state = icon.GetComponent<UIShadowEffect>().DefaultState;
+            state.ShadowEnabled.Value = true;
+            state.ShadowDistance.Value = new Vector2(4f, -4f);
+            var mesh = new VertexHelper();
+            mesh.AddUIVertexTriangleStream(new List<UIVertex> { new UIVertex { color = new Color32(255, 255, 255, 255) } });
+
+            icon.GetComponent<UIShadowEffect>().ModifyMesh(mesh);
+
+            var drawn = new List<UIVertex>();
+            mesh.GetUIVertexStream(drawn);
+            Assert.Equal(new Vector3(4f, -4f, 0f), drawn[0].position);
+            Assert.Equal(state.ShadowColor.Value.a, drawn[0].color.a / 255f, 2);
+        }
+
+        [Fact]
+        public void GrayscaleTakesItsAmountOnItsOwnMaterial()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "IxroDorUIFrameworkTests");
+            Directory.CreateDirectory(Path.Combine(folder, "UIFrameworkEffects"));
+            File.WriteAllText(Path.Combine(folder, "UIFrameworkEffects", "GrayscaleMaterial.mat"), "UI/Grayscale");
+            Resources.Folders.Add(folder);
+            PlayerLoop.Loading(() => Kit.Owner<UIMaterialEffects>(icon));
+            UIMaterialEffectState state = icon.GetComponent<UIMaterialEffects>().DefaultState;
+            state.GrayscaleAmount.Value = 0.7f;
+
+            state.ActiveEffectId.Value = UIMaterialEffectId.Grayscale;
+            Resources.Folders.Remove(folder);
+
+            Assert.Equal("UI/Grayscale", icon.GetComponent<Image>().material.shader.name);
+            Assert.Equal(0.7f, icon.GetComponent<Image>().material.GetFloat("_EffectAmount"), 3);
+            Assert.Equal(0f, icon.GetComponent<Image>().defaultMaterial.GetFloat("_EffectAmount"));
         }
 
         [Fact]
