@@ -158,7 +158,7 @@ namespace IxroDor.Player
             var tibiaParts = new RectTransform[2];
             var femurParts = new RectTransform[2];
             Implant tibia = Bone(bones, "Tibia", 0, tibiaParts, 0, 5, new Vector2(240, 40), new Vector2(0.5f, 0.5f));
-            Implant femur = Bone(bones, "Femur", 600, femurParts, 133, 148, new Vector2(160, 30), new Vector2(0.5f, -8f / 3f));
+            Implant femur = Bone(bones, "Femur", 800, femurParts, 133, 148, new Vector2(160, 30), new Vector2(0.5f, -8f / 3f));
             RectTransform flexionAxis = Rect("Flexion Axis", femurParts[0], 2, 133, 10, 10);
             femurParts[0].gameObject.SetActive(false);
             Set(transitions, "_bones", bones.gameObject);
