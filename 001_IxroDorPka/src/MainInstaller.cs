@@ -35,7 +35,7 @@ public class MainInstaller : MonoBehaviour
         var trayView = this.canvas.GetComponentInChildren<TrayView>(true);
 
         workspaceNavigation.Construct(undo, graphHelper);
-        workspaceControl.Contruct(workspaceView, boneTransitions, workspaceRef, workspaceNavigation, graphHelper, learnModeView);
+        workspaceControl.Construct(workspaceView, boneTransitions, workspaceRef, workspaceNavigation, graphHelper, learnModeView);
         trayView.Construct(workspaceNavigation, workspaceControl, undo);
 
         graphHelper.ImplantStateUpdated += graphView.ImplantStateUpdated; //Action delegate

@@ -32,7 +32,7 @@ namespace IxroDor.Pka
         // slope angle
         public float SlopingAngleScore;
 
-        internal void Contruct(WorkspaceView workspaceView, BoneTransitions boneTransitions,
+        internal void Construct(WorkspaceView workspaceView, BoneTransitions boneTransitions,
             WorkspaceReferences workspaceReferences, WorkspaceNavigation navigation, GraphHelper graphHelper, 
             LearnModeView learnModeView)
         {
