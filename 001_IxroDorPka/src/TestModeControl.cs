@@ -146,21 +146,21 @@ namespace IxroDor.Pka
             bool[] passes = new bool[10];
             string[] Sections = new string[7];
             //get information from classes
-            WorkspaceReferences _imp = UnityEngine.Object.FindObjectOfType<WorkspaceReferences>();
-            GraphHelper _extub = UnityEngine.Object.FindObjectOfType<GraphHelper>();
-            GraphPoints _gp = UnityEngine.Object.FindObjectOfType<GraphPoints>();
+            WorkspaceReferences workspaceReferences = UnityEngine.Object.FindObjectOfType<WorkspaceReferences>();
+            GraphHelper graphHelper = UnityEngine.Object.FindObjectOfType<GraphHelper>();
+            GraphPoints graphPoints = UnityEngine.Object.FindObjectOfType<GraphPoints>();
             int angleIndex;
             for (int i = 0; i < 5; i++)
             {
-                angleIndex = _gp.GetAngleIndexFromInSetIndex(i);
+                angleIndex = graphPoints.GetAngleIndexFromInSetIndex(i);
                 if (angleIndex == -1)
                 {
                     Sections[i] = "";
                     passes[i] = true;
                     continue;
                 }
-                Sections[i] = _gp.GetAngleVal(angleIndex).ToString() + " º";
-                scores[i] = _gp.GetDistance(angleIndex) * GraphHelper.BarScaleMM;
+                Sections[i] = graphPoints.GetAngleVal(angleIndex).ToString() + " º";
+                scores[i] = graphPoints.GetDistance(angleIndex) * GraphHelper.BarScaleMM;
                 scores[i] = (float)Math.Round(scores[i], 1);
                 if (scores[i] < 0 || scores[i] > 1.5)
                     passes[i] = false;
@@ -169,14 +169,14 @@ namespace IxroDor.Pka
             }
 
             Sections[5] = "Max Tip Distance :";
-            scores[5] = _extub.GetMaxTipDistance();
+            scores[5] = graphHelper.GetMaxTipDistance();
             scores[5] = (float)Math.Round(scores[5], 1);
             if (scores[5] < 0 || scores[5] > 2)
                 passes[5] = false;
             else
                 passes[5] = true;
 
-            scores[6] = _imp.FemurFlexionAngle();
+            scores[6] = workspaceReferences.FemurFlexionAngle();
             if (scores[6] >= 0)
                 Sections[6] = "Extension :";
             else
@@ -188,7 +188,7 @@ namespace IxroDor.Pka
                 passes[6] = true;
             scores[6] = Math.Abs(scores[6]);
 
-            scores[7] = _extub.GetProudness(false);
+            scores[7] = graphHelper.GetProudness(false);
             scores[7] = (float)Math.Round(scores[7], 1);
             if (scores[7] < 0 || scores[7] > 5)
                 passes[7] = false;
