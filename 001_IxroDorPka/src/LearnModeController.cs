@@ -109,12 +109,12 @@ namespace IxroDor.Pka
             }
         }
 
-        internal void LeanMorePopup()
+        internal void LearnMorePopup()
         {
             var step = _slideTutorialContainer.Steps.First(s => s.ID == _currentStep);
             _learnMorePopups.ShowPopup(step.PopupNumber);
         }
-        internal void LeanMoreTutorialPopup()
+        internal void LearnMoreTutorialPopup()
         {
             var step = _interactiveTutorialContainer.Steps.First(s => s.ID == _currentStep);
             _learnMorePopups.ShowPopup(step.PopupNumber);

@@ -49,7 +49,7 @@ namespace IxroDor.Pka
         
         public void LeanMoreTutorialPopup()
         {
-            control.LeanMoreTutorialPopup();
+            control.LearnMoreTutorialPopup();
         }
 
         //BUTTONS

@@ -29,7 +29,7 @@ namespace IxroDor.Pka
 
         public void LearnMore_OnClick()
         {
-            _controller.LeanMorePopup();
+            _controller.LearnMorePopup();
         }
     }
 }
