@@ -83,9 +83,9 @@ namespace IxroDor.Pka
             MaxTipDistanceText.text = string.Format("{0:F1}", distance) + " mm";
         }
 
-        internal void SetFlexionText(int v)
+        internal void SetFlexionText(int angle)
         {
-            FlexionText.text = v + "°";
+            FlexionText.text = angle + "°";
         }
 
         internal void SetTightLooseText(int angle, float length)
