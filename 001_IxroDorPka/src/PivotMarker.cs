@@ -18,20 +18,20 @@ namespace IxroDor.Pka
 
         public void OnDrag()
         {
-            Vector2 targetPosition = transform.position;
+            Vector2 currentPosition = transform.position;
             var hitPosition = _inputService.GetPosition();
 
             print(hitPosition.ToString());
             
             if (hitPosition.x < -2.5 || hitPosition.x > 2.5)
             {
-                hitPosition = new Vector2(targetPosition.x, hitPosition.y);
+                hitPosition = new Vector2(currentPosition.x, hitPosition.y);
             }
 
             
             if (hitPosition.y < -3f || hitPosition.y > 0.5)
             {
-                hitPosition = new Vector2(hitPosition.x, targetPosition.y);
+                hitPosition = new Vector2(hitPosition.x, currentPosition.y);
             }
 
             
