@@ -29,7 +29,7 @@ namespace IxroDor.Zalrofen
 		public CanvasScaler ScalerRef;
 		public Camera AnchorRendererCamera;
 		public BaseStepManager StepManagerRef;
-		Vector2 anchorPoisitionAtDrag;
+		Vector2 anchorPositionAtDrag;
 		Vector2 mousePositionAtDrag;
 		public bool CanDragAnchor = false;
 		public Collider AnchorPlaneRaycast;
@@ -300,19 +300,19 @@ namespace IxroDor.Zalrofen
 
 		public void SetAllTibiaToBeSameAsFemurBasedOnCoronalAncorPosition()
 		{
-			GameObject[] anchors = StepManagerRef.GetAnchorsForFemur();
-			GameObject[] anchors2 = StepManagerRef.GetAnchorsForTibia();
+			GameObject[] femurAnchors = StepManagerRef.GetAnchorsForFemur();
+			GameObject[] tibiaAnchors = StepManagerRef.GetAnchorsForTibia();
 
-			for (int i = 0; i < anchors.Length; i++)
+			for (int i = 0; i < femurAnchors.Length; i++)
 			{
-				Vector3 position = anchors[i].transform.position;
+				Vector3 position = femurAnchors[i].transform.position;
 				List<Transform> allChildren = new List<Transform>();
 
-				MoveChildrenOut(anchors2[i].transform, allChildren);
+				MoveChildrenOut(tibiaAnchors[i].transform, allChildren);
 
-				anchors2[i].transform.position = position;
+				tibiaAnchors[i].transform.position = position;
 
-				MoveChildrenIn(anchors2[i].transform, allChildren);
+				MoveChildrenIn(tibiaAnchors[i].transform, allChildren);
 			}
 		}
 
@@ -421,15 +421,15 @@ namespace IxroDor.Zalrofen
 		/// <param name="newPoint">New point.</param>
 		void UpdateRealTime3dAnchorPositionFromDrag(Vector3 newPoint)
 		{
-			GameObject three3Danchor = Get3DAnchorThatCorrespondsToDragAnchor();
+			GameObject anchor3D = Get3DAnchorThatCorrespondsToDragAnchor();
 			List<Transform> allChildren = new List<Transform>();
 
-			MoveChildrenOut(three3Danchor.transform, allChildren);
+			MoveChildrenOut(anchor3D.transform, allChildren);
 
-			newPoint.z = three3Danchor.transform.position.z;
-			three3Danchor.transform.position = newPoint;
+			newPoint.z = anchor3D.transform.position.z;
+			anchor3D.transform.position = newPoint;
 
-			MoveChildrenIn(three3Danchor.transform, allChildren);
+			MoveChildrenIn(anchor3D.transform, allChildren);
 
 
 			//Work on the visual anchor
