@@ -208,29 +208,29 @@ namespace IxroDor.Zalrofen
             }
         }
 
-        public void ActivateOperationMode(OperationMode mode, bool isRenteringAppMode = false)
+        public void ActivateOperationMode(OperationMode mode, bool isReenteringAppMode = false)
         {
             ActiveMode = mode;
 
-            string parTitle = string.Empty;
+            string title = string.Empty;
 
             switch (mode)
             {
                 case OperationMode.InterOp:
                     StepManagerUIRef.StepManagerRef = StepManagerPerMode[1];
-                    parTitle = "'Dynamic joint balancing' - Tutorial";
+                    title = "'Dynamic joint balancing' - Tutorial";
                     break;
                 case OperationMode.IntraOpTestMode:
                     StepManagerUIRef.StepManagerRef = StepManagerPerMode[3];
-                    parTitle = "'Dynamic joint balancing' - Test";
+                    title = "'Dynamic joint balancing' - Test";
                     break;
                 case OperationMode.PreOp:
                     StepManagerUIRef.StepManagerRef = StepManagerPerMode[0];
-                    parTitle = "'Enhanced planning' - Tutorial";
+                    title = "'Enhanced planning' - Tutorial";
                     break;
                 case OperationMode.PreOpTestMode:
                     StepManagerUIRef.StepManagerRef = StepManagerPerMode[2];
-                    parTitle = "'Enhanced planning' - Test";
+                    title = "'Enhanced planning' - Test";
                     break;
                 default:
                     break;
@@ -239,7 +239,7 @@ namespace IxroDor.Zalrofen
             ResetScrollContent();
 
             //hide current menu
-            if (isRenteringAppMode)
+            if (isReenteringAppMode)
             {
                 SplashScreenStateManager.GetComponent<UITransitionManager>().TransitionTo("Hiding");
             }
@@ -250,7 +250,7 @@ namespace IxroDor.Zalrofen
 
             ScreenEffectRef.ScaleUp();
 
-            StepManagerUIRef.SetTitle(parTitle);
+            StepManagerUIRef.SetTitle(title);
 
             SimulationRef.Mode = mode;
 
@@ -369,10 +369,10 @@ namespace IxroDor.Zalrofen
                 case DeviceModeId.Tablet:
 
                     DeviceOrientationManagerRef.RotateDeviceUI.GetComponent<UIStateManager>().SetActiveStateIfNotActive("Visible", true);
-                    UITransitionManager transioner = SelectModeScreen.GetComponent<UITransitionManager>();
-                    transioner.TransitionTo("Hiding");
+                    UITransitionManager transitioner = SelectModeScreen.GetComponent<UITransitionManager>();
+                    transitioner.TransitionTo("Hiding");
 
-                    while (!transioner.IsFinished)
+                    while (!transitioner.IsFinished)
                     {
                         yield return null;
                     }
@@ -427,11 +427,11 @@ namespace IxroDor.Zalrofen
             }
             else
             {
-                StartCoroutine(FadeToBlackAndChangeoperationMode(newMode));
+                StartCoroutine(FadeToBlackAndChangeOperationMode(newMode));
             }
         }
 
-        IEnumerator FadeToBlackAndChangeoperationMode(OperationMode id)
+        IEnumerator FadeToBlackAndChangeOperationMode(OperationMode id)
         {
             DeviceOrientationManagerRef.RotateDeviceUI.GetComponent<UITransitionManager>().TransitionTo("Visible");
 
