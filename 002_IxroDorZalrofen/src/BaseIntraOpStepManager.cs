@@ -28,7 +28,7 @@ namespace IxroDor.Zalrofen
         protected const float DefaultAnimationSpeedForBendKnee = 3.0f;
         protected const float DefaultAnimationSpeedForSideKnee = 0.2f;
 
-        protected const float DefaultModelRotationSpeed = 90.0f;
+        protected const float FlexionPoseAngle = 90.0f;
 
         protected class StepInteractionData
         {
@@ -106,7 +106,7 @@ namespace IxroDor.Zalrofen
 
         public void MeasureFlexionExtensionInstantly()
         {
-            ResetModelPositionRotation(DefaultModelRotationSpeed, IntraOpUIRef.BestUpdatedLimpVarus);
+            ResetModelPositionRotation(FlexionPoseAngle, IntraOpUIRef.BestUpdatedLimpVarus);
             JointMeasurements.Instance.MeasureDistances(IntraOpUIRef, IntraOpUIRef.BestUpdatedLimpVarus);
             FlexionExtensionMeasurements.Instance.UpdateFlexion(IntraOpUIRef.BestUpdatedLimpVarus, JointMeasurements.Instance);
 
@@ -243,7 +243,7 @@ namespace IxroDor.Zalrofen
                     boneAngleAfter45[i] = DefaultEulerPerRootViewModel[i];
                     bonePositionAfter45[i] = DefaultPositionPerRootViewModel[i];
 
-                    boneAngleAfter45[i] = new Vector3(boneAngleAfter45[i].x - DefaultModelRotationSpeed, boneAngleAfter45[i].y, boneAngleAfter45[i].z);
+                    boneAngleAfter45[i] = new Vector3(boneAngleAfter45[i].x - FlexionPoseAngle, boneAngleAfter45[i].y, boneAngleAfter45[i].z);
                     bonePositionAfter45[i].y = 2.43f;
                 }
                 yield return StartCoroutine(PlayExtensionFlexAnimation(newFlxAngle, newVarusAngle, oldFlxAngle, oldVarusAngle, AllModelAnimators, isInstant, boneAngleAfter45, bonePositionAfter45));
