@@ -392,7 +392,7 @@ namespace IxroDor.Zalrofen
 
 
                         float varusValgus = 0;
-                        float flex = 90;
+                        float flex = FlexionPoseAngle;
 
                        
                         varusValgus = IntraOpUIRef.TestCardUIRef.TestRangesToUse.RandomAlignmentExtension;
