@@ -385,7 +385,7 @@ namespace IxroDor.Zalrofen
 
                         if (viewAnimator[0]["extFlex"].normalizedTime >= 0.346f)
                         {
-                            SetStraighBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
+                            SetStraightBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
                             for (var i = 0; i < ModelDataRef.RootViews.Length; ++i)
                             {
                                 var rootView = ModelDataRef.RootViews[i];
@@ -435,7 +435,7 @@ namespace IxroDor.Zalrofen
 
                         if (viewAnimator[0]["extFlex"].normalizedTime <= 0.346f)
                         {
-                            SetStraighBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
+                            SetStraightBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
                             for (var i = 0; i < ModelDataRef.RootViews.Length; ++i)
                             {
                                 var rootView = ModelDataRef.RootViews[i];
@@ -483,7 +483,7 @@ namespace IxroDor.Zalrofen
                     }
                 }
 
-                SetStraighBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
+                SetStraightBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
 
                 for (var i = 0; i < viewAnimator.Length; ++i)
                 {
@@ -500,7 +500,7 @@ namespace IxroDor.Zalrofen
             }
             else
             {
-                SetStraighBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
+                SetStraightBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
             }
         }
 
@@ -512,7 +512,7 @@ namespace IxroDor.Zalrofen
             IntraOpUIRef.BottomBottomLine.GetComponent<UIFramework.UITransformation>().GetActiveState().Rotation.Value = currentRotation;
         }
 
-        protected void SetStraighBlueLinesVisibility(float newFlxAngle, ViewModeId viewId)
+        protected void SetStraightBlueLinesVisibility(float newFlxAngle, ViewModeId viewId)
         {
             if (AppStartupRef.ActiveMode == OperationMode.IntraOpTestMode)
             {

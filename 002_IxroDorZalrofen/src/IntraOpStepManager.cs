@@ -771,7 +771,7 @@ namespace IxroDor.Zalrofen
                     }
 
 
-                SetStraighBlueLinesVisibility(newStep.flxAngle, ViewScrollerRef.ActiveView);
+                SetStraightBlueLinesVisibility(newStep.flxAngle, ViewScrollerRef.ActiveView);
 
 
             }

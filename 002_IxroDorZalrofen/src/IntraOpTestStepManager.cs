@@ -495,7 +495,7 @@ namespace IxroDor.Zalrofen
 
             if (view == ViewModeId.Saggital)
             {
-                SetStraighBlueLinesVisibility(IntraOpUIRef.BestUpdatedValueForFlxAngle, view);
+                SetStraightBlueLinesVisibility(IntraOpUIRef.BestUpdatedValueForFlxAngle, view);
             }
 
             switch (view)
@@ -518,7 +518,7 @@ namespace IxroDor.Zalrofen
             }
 
             IntraOpUIRef.ApplyLimbFlextionBgColour(-999);
-            SetStraighBlueLinesVisibility(IntraOpUIRef.BestUpdatedValueForFlxAngle, view);
+            SetStraightBlueLinesVisibility(IntraOpUIRef.BestUpdatedValueForFlxAngle, view);
 
 
             if (AppStartupRef.ActiveMode == OperationMode.IntraOpTestMode)
@@ -572,7 +572,7 @@ namespace IxroDor.Zalrofen
 
             AnchorManagementRef.SetAllTibiaToBeSameAsFemurBasedOnCoronalAncorPosition();
 
-            SetStraighBlueLinesVisibility(0, ViewScrollerRef.ActiveView);
+            SetStraightBlueLinesVisibility(0, ViewScrollerRef.ActiveView);
 
             ApplyCSG();
 
