@@ -1030,32 +1030,32 @@ namespace IxroDor.Zalrofen
 
 
 
-            float limblfv = 0f;
-            float limblfv2 = 0f;
+            float targetLimbFlexion = 0f;
+            float targetLimbVarus = 0f;
 
-            float ms_limblfv = float.Parse(LimbVarus.text.Remove(LimbVarus.text.Length - 1));
-            if (LimbVarusName.text == "Limb varus") ms_limblfv = -ms_limblfv;
+            float shownLimbVarus = float.Parse(LimbVarus.text.Remove(LimbVarus.text.Length - 1));
+            if (LimbVarusName.text == "Limb varus") shownLimbVarus = -shownLimbVarus;
 
             if (StepManagerRef.CurrentStepActive != null)
             {
-                limblfv = StepManagerRef.CurrentStepActive.flxAngle;
-                limblfv2 = StepManagerRef.CurrentStepActive.varusAngle;
+                targetLimbFlexion = StepManagerRef.CurrentStepActive.flxAngle;
+                targetLimbVarus = StepManagerRef.CurrentStepActive.varusAngle;
             }
             else
             {
-                limblfv2 = TestCardUIRef.TestRangesToUse.RandomAlignmentExtension;
-                limblfv = BestUpdatedValueForFlxAngle;
+                targetLimbVarus = TestCardUIRef.TestRangesToUse.RandomAlignmentExtension;
+                targetLimbFlexion = BestUpdatedValueForFlxAngle;
             }
 
 
 
             if (limbFlexionCounter != null) StopCoroutine(limbFlexionCounter);
             if (limbVarusCounter != null) StopCoroutine(limbVarusCounter);
-            limbFlexionCounter = StartCoroutine(SpeedometerChange(currentTextboxLimbFlexionAngle, limblfv, LimbFlexion, Color.white, false, true, false, true));
-            limbVarusCounter = StartCoroutine(SpeedometerChange(ms_limblfv, limblfv2, LimbVarus, new Color(1f, 1f, 1f, LimbVarus.color.a), true, false, false));
+            limbFlexionCounter = StartCoroutine(SpeedometerChange(currentTextboxLimbFlexionAngle, targetLimbFlexion, LimbFlexion, Color.white, false, true, false, true));
+            limbVarusCounter = StartCoroutine(SpeedometerChange(shownLimbVarus, targetLimbVarus, LimbVarus, new Color(1f, 1f, 1f, LimbVarus.color.a), true, false, false));
 
-            float capturedJointValueAFemur = 0;
-            float capturedJointValueAFemur2 = 0;
+            float femurAngle = 0;
+            float tibiaAngle = 0;
 
 
             // NOTE: ITS ONLY "VARUS" ON CT CORONAL PLANE (angle flexion)!
@@ -1093,13 +1093,13 @@ namespace IxroDor.Zalrofen
                 switch (ViewScroller.ActiveView)
                 {
                     case ViewModeId.Coronal:
-                        capturedJointValueAFemur = jointMeasureIntraop.FemurVarusValgus;
-                        capturedJointValueAFemur2 = jointMeasureIntraop.TibialVarusValgus;
+                        femurAngle = jointMeasureIntraop.FemurVarusValgus;
+                        tibiaAngle = jointMeasureIntraop.TibialVarusValgus;
 
 
                         if (IsAngleFlexionSubView)
                         {
-                            capturedJointValueAFemur = jointMeasureIntraop.FemurInternalExternalRotation;
+                            femurAngle = jointMeasureIntraop.FemurInternalExternalRotation;
 
                         }
 
@@ -1107,8 +1107,8 @@ namespace IxroDor.Zalrofen
 
                     case ViewModeId.Saggital:
                     case ViewModeId.VirtualFront:
-                        capturedJointValueAFemur = jointMeasureIntraop.FemurFlexionExtensionRotation;
-                        capturedJointValueAFemur2 = jointMeasureIntraop.TibialPosteriorAnteriorSlope;
+                        femurAngle = jointMeasureIntraop.FemurFlexionExtensionRotation;
+                        tibiaAngle = jointMeasureIntraop.TibialPosteriorAnteriorSlope;
                         break;
 
                     default:
@@ -1116,27 +1116,27 @@ namespace IxroDor.Zalrofen
                         break;
                 }
 
-                SetNiceNumberWholeNumber(CapturedValueTop, Math.Abs(capturedJointValueAFemur), true);
-                SetNiceNumberWholeNumber(CapturedValueBottom, Math.Abs(capturedJointValueAFemur2), true);
+                SetNiceNumberWholeNumber(CapturedValueTop, Math.Abs(femurAngle), true);
+                SetNiceNumberWholeNumber(CapturedValueBottom, Math.Abs(tibiaAngle), true);
 
                 switch (ViewScroller.ActiveView)
                 {
                    case ViewModeId.Coronal:
 
-                        CapturedValueNameTop.text = jointMeasureIntraop.GetVarusValgus(capturedJointValueAFemur, BoneType.Femur);
-                        CapturedValueNameBottom.text = jointMeasureIntraop.GetVarusValgus(capturedJointValueAFemur2, BoneType.Tibia);
+                        CapturedValueNameTop.text = jointMeasureIntraop.GetVarusValgus(femurAngle, BoneType.Femur);
+                        CapturedValueNameBottom.text = jointMeasureIntraop.GetVarusValgus(tibiaAngle, BoneType.Tibia);
 
                         if (IsAngleFlexionSubView)
                         {
-                            CapturedValueNameTop.text = jointMeasureIntraop.GetExternalInternal(capturedJointValueAFemur, BoneType.Femur);
+                            CapturedValueNameTop.text = jointMeasureIntraop.GetExternalInternal(femurAngle, BoneType.Femur);
                         }
 
                         break;
 
                     case ViewModeId.Saggital:
                     case ViewModeId.VirtualFront:
-                        CapturedValueNameTop.text = jointMeasureIntraop.GetFlexionExtension(capturedJointValueAFemur);
-                        CapturedValueNameBottom.text = jointMeasureIntraop.GetSlope(capturedJointValueAFemur2);
+                        CapturedValueNameTop.text = jointMeasureIntraop.GetFlexionExtension(femurAngle);
+                        CapturedValueNameBottom.text = jointMeasureIntraop.GetSlope(tibiaAngle);
                         break;
                 }
             }
