@@ -130,7 +130,7 @@ namespace IxroDor.Zalrofen
 
         public GameObject[] RectangleLinesTopToRight;
 
-        private bool rectangleVisiableOverride = false;
+        private bool rectangleVisibleOverride = false;
         #endregion
 
         #region Testmode UI stuff
@@ -258,7 +258,7 @@ namespace IxroDor.Zalrofen
                 TibiaImplantSizeBox.GetComponent<UIStateManager>().SetActiveStateIfNotActive("Disabled", true);
             }
 
-            rectangleVisiableOverride = true;
+            rectangleVisibleOverride = true;
 
 
             // NOTE: Undo step manager bug.
@@ -304,7 +304,7 @@ namespace IxroDor.Zalrofen
         }
         public void SetRectangleVisiblityTo(bool visible)
         {
-            visible = rectangleVisiableOverride && visible;
+            visible = rectangleVisibleOverride && visible;
             for (int i = 0; i < RectangleLinesTopToRight.Length; i++)
             {
                 RectangleLinesTopToRight[i].SetActive(visible);
@@ -1221,7 +1221,7 @@ namespace IxroDor.Zalrofen
             RightMidTop.gameObject.SetActive(limbFlexionInRange);
             RightMidMid.gameObject.SetActive(limbFlexionInRange);
             RightMidBottom.gameObject.SetActive(limbFlexionInRange);
-            rectangleVisiableOverride = limbFlexionInRange;
+            rectangleVisibleOverride = limbFlexionInRange;
 
             SetRectangleVisiblityTo(limbFlexionInRange);
         }
@@ -1367,32 +1367,32 @@ namespace IxroDor.Zalrofen
         }
 
         #region Button handlng
-        public void DisableAllMainInteractionButtonsExcept(GameObject[] excpetionButtons)
+        public void DisableAllMainInteractionButtonsExcept(GameObject[] exceptionButtons)
         {
-            if (IsExceptionButton(excpetionButtons, ButtonCapture) == false) ButtonCapture.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonCapture) == false) ButtonCapture.GetComponent<UITransitionManager>().TransitionTo("Disabled");
 
 
             if(DeviceScreenManager.DeviceMode == DeviceModeId.Tablet)
             {
-                if (IsExceptionButton(excpetionButtons, IPAD_ButtonKeypadSaggitalFemurRotateLeft) == false) IPAD_ButtonKeypadSaggitalFemurRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-                if (IsExceptionButton(excpetionButtons, IPAD_ButtonKeypadSaggitalFemurRotateRight) == false) IPAD_ButtonKeypadSaggitalFemurRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-                if (IsExceptionButton(excpetionButtons, IPAD_ButtonKeypadSaggitalTibiaRotateLeft) == false) IPAD_ButtonKeypadSaggitalTibiaRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-                if (IsExceptionButton(excpetionButtons, IPAD_ButtonKeypadSaggitalTibiaRotateRight) == false) IPAD_ButtonKeypadSaggitalTibiaRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+                if (IsExceptionButton(exceptionButtons, IPAD_ButtonKeypadSaggitalFemurRotateLeft) == false) IPAD_ButtonKeypadSaggitalFemurRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+                if (IsExceptionButton(exceptionButtons, IPAD_ButtonKeypadSaggitalFemurRotateRight) == false) IPAD_ButtonKeypadSaggitalFemurRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+                if (IsExceptionButton(exceptionButtons, IPAD_ButtonKeypadSaggitalTibiaRotateLeft) == false) IPAD_ButtonKeypadSaggitalTibiaRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+                if (IsExceptionButton(exceptionButtons, IPAD_ButtonKeypadSaggitalTibiaRotateRight) == false) IPAD_ButtonKeypadSaggitalTibiaRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
 
             }
 
-            if (IsExceptionButton(excpetionButtons, ButtonKeypadTopRotateLeft) == false) ButtonKeypadTopRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-            if (IsExceptionButton(excpetionButtons, ButtonKeypadTopRotateRight) == false) ButtonKeypadTopRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-            if (IsExceptionButton(excpetionButtons, ButtonKeypadBottomRotateLeft) == false) ButtonKeypadBottomRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-            if (IsExceptionButton(excpetionButtons, ButtonKeypadBottomRotateRight) == false) ButtonKeypadBottomRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonKeypadTopRotateLeft) == false) ButtonKeypadTopRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonKeypadTopRotateRight) == false) ButtonKeypadTopRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonKeypadBottomRotateLeft) == false) ButtonKeypadBottomRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonKeypadBottomRotateRight) == false) ButtonKeypadBottomRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
 
-            if (IsExceptionButton(excpetionButtons, ButtonTopMoveUp) == false) ButtonTopMoveUp.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-            if (IsExceptionButton(excpetionButtons, ButtonTopMoveDown) == false) ButtonTopMoveDown.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-            if (IsExceptionButton(excpetionButtons, ButtonBottomMoveUp) == false) ButtonBottomMoveUp.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-            if (IsExceptionButton(excpetionButtons, ButtonBottomMoveDown) == false) ButtonBottomMoveDown.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonTopMoveUp) == false) ButtonTopMoveUp.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonTopMoveDown) == false) ButtonTopMoveDown.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonBottomMoveUp) == false) ButtonBottomMoveUp.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonBottomMoveDown) == false) ButtonBottomMoveDown.GetComponent<UITransitionManager>().TransitionTo("Disabled");
 
-            if (IsExceptionButton(excpetionButtons, ButtonTopMoveRight) == false) ButtonTopMoveRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-            if (IsExceptionButton(excpetionButtons, ButtonTopMoveLeft) == false) ButtonTopMoveLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonTopMoveRight) == false) ButtonTopMoveRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonTopMoveLeft) == false) ButtonTopMoveLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
         }
 
         public void ResetTabletStuffForRetry()
@@ -1458,7 +1458,7 @@ namespace IxroDor.Zalrofen
             var textLeftForExtension = CapturedTextValueTopLeft.gameObject;
             var textRightForExtension = CapturedTextValueTopRight.gameObject;
 
-            var extentsionLabel = CapturePoseTopLabel;
+            var extensionLabel = CapturePoseTopLabel;
             var flexionLabel = CapturePoseBottomLabel;
 
             if(IsAngleFlexionSubView)
@@ -1466,11 +1466,11 @@ namespace IxroDor.Zalrofen
                 textLeftForExtension = CapturedTextValueBottomLeft.gameObject;
                 textRightForExtension = CapturedTextValueBottomRight.gameObject;
 
-                extentsionLabel = CapturePoseBottomLabel;
+                extensionLabel = CapturePoseBottomLabel;
                 flexionLabel = CapturePoseTopLabel;
             }
 
-            extentsionLabel.GetComponent<TextMeshProUGUI>().color = new Color(0f, 1, 209f/255f);
+            extensionLabel.GetComponent<TextMeshProUGUI>().color = new Color(0f, 1, 209f/255f);
             flexionLabel.GetComponent<TextMeshProUGUI>().color = Color.white;
 
             textLeftForExtension.GetComponent<TextMeshProUGUI>().text = LeftMidMid.text;
@@ -1486,7 +1486,7 @@ namespace IxroDor.Zalrofen
             var captureBoxLeft = CapturedTextValueTopLeft.gameObject;
             var captureBoxRight = CapturedTextValueTopRight.gameObject;
 
-            var extentsionLabel = CapturePoseTopLabel;
+            var extensionLabel = CapturePoseTopLabel;
             var flexionLabel = CapturePoseBottomLabel;
 
             if (IsAngleFlexionSubView)
@@ -1494,7 +1494,7 @@ namespace IxroDor.Zalrofen
                 captureBoxLeft = CapturedTextValueBottomLeft.gameObject;
                 captureBoxRight = CapturedTextValueBottomRight.gameObject;
 
-                extentsionLabel = CapturePoseBottomLabel;
+                extensionLabel = CapturePoseBottomLabel;
                 flexionLabel = CapturePoseTopLabel;
             }
 
@@ -1541,7 +1541,7 @@ namespace IxroDor.Zalrofen
 
 
 
-            extentsionLabel.GetComponent<TextMeshProUGUI>().color = new Color(0f, 1, 209f / 255f);
+            extensionLabel.GetComponent<TextMeshProUGUI>().color = new Color(0f, 1, 209f / 255f);
             flexionLabel.GetComponent<TextMeshProUGUI>().color = Color.white;
 
             captureBoxLeft.GetComponent<TextMeshProUGUI>().text = LeftMidMid.text;
