@@ -937,7 +937,7 @@ namespace IxroDor.Zalrofen
             imageRectTransform.sizeDelta = new Vector2(pointDifference.magnitude, fatSize);
             imageRectTransform.anchoredPosition = pointA;
 
-            float angle = Mathf.Atan2(pointDifference.y, pointDifference.x) * 57.29578F;
+            float angle = Mathf.Atan2(pointDifference.y, pointDifference.x) * Mathf.Rad2Deg;
             imageRectTransform.localRotation = Quaternion.Euler(0, 0, angle);
         }
 
