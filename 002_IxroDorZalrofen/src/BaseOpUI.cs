@@ -440,9 +440,9 @@ namespace IxroDor.Zalrofen
             if (plane.Raycast(ray, out rayTraceDistance))
             {
                 var p = ray.GetPoint(rayTraceDistance);
-                var resu = Vector3.Distance(point, p);
+                var distance = Vector3.Distance(point, p);
                 UnityEngine.Debug.DrawRay(ray.origin, ray.direction * rayTraceDistance, Color.red);
-                return resu;
+                return distance;
             }
             else
             {
