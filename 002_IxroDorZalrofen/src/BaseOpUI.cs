@@ -148,9 +148,9 @@ namespace IxroDor.Zalrofen
             var femurCurrentSize = int.Parse(FemurImplantSize.text);
             femurCurrentSize += 1;
 
-            if (femurCurrentSize > 8)
+            if (femurCurrentSize > PrepareImportedModel.ImplantSizes)
             {
-                femurCurrentSize = 8;
+                femurCurrentSize = PrepareImportedModel.ImplantSizes;
             }
             else
             {
@@ -186,9 +186,9 @@ namespace IxroDor.Zalrofen
             var tibiaCurrentSize = int.Parse(TibiaImplantSize.text);
             tibiaCurrentSize += 1;
 
-            if (tibiaCurrentSize > 8)
+            if (tibiaCurrentSize > PrepareImportedModel.ImplantSizes)
             {
-                tibiaCurrentSize = 8;
+                tibiaCurrentSize = PrepareImportedModel.ImplantSizes;
             }
             else
             {

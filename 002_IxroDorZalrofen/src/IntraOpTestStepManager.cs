@@ -328,7 +328,7 @@ namespace IxroDor.Zalrofen
                         femurIndexValue = tibiaIndexValue - 1;
                     }
 
-                    femurIndexValue = Mathf.Clamp(femurIndexValue, 1, 8);
+                    femurIndexValue = Mathf.Clamp(femurIndexValue, 1, PrepareImportedModel.ImplantSizes);
 
                     IntraOpUIRef.SetFemurImplantSize(femurIndexValue);
                     break;
@@ -348,7 +348,7 @@ namespace IxroDor.Zalrofen
                         tibiaIndexValueX = femurIndexValueX - 1;
                     }
 
-                    tibiaIndexValueX = Mathf.Clamp(tibiaIndexValueX, 1, 8);
+                    tibiaIndexValueX = Mathf.Clamp(tibiaIndexValueX, 1, PrepareImportedModel.ImplantSizes);
 
                     IntraOpUIRef.SetTibiaImplantSize(tibiaIndexValueX);
                     break;

@@ -456,7 +456,7 @@ namespace IxroDor.Zalrofen
                     {
                         newSizeFemur = adjustTibiaIndex - 1;
                     }
-                    newSizeFemur = Mathf.Clamp(newSizeFemur, 1, 8);
+                    newSizeFemur = Mathf.Clamp(newSizeFemur, 1, PrepareImportedModel.ImplantSizes);
                     
                     PreopUIRef.SetFemurImplantSize(newSizeFemur);
                     break;
@@ -476,7 +476,7 @@ namespace IxroDor.Zalrofen
                     {
                         newSizeTibia = adjustFemurIndex - 1;
                     }
-                    newSizeTibia = Mathf.Clamp(newSizeTibia, 1, 8);
+                    newSizeTibia = Mathf.Clamp(newSizeTibia, 1, PrepareImportedModel.ImplantSizes);
                     
                     PreopUIRef.SetTibiaImplantSize(newSizeTibia);
                     break;
