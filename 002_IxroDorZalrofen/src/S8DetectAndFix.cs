@@ -26,11 +26,11 @@ namespace IxroDor.Zalrofen
 				Debug.Log( "S8 style aspect detected, applying fixes" );
 				Vector2 t;
 				t = _MainCanvasScaler.referenceResolution;
-				t.y = (float)_S8RefResY;
+				t.y = _S8RefResY;
 				_MainCanvasScaler.referenceResolution = t;
 
 				t = _ScreensCanvasScaler.referenceResolution;
-				t.y =(float) _S8RefResY;
+				t.y = _S8RefResY;
 				_ScreensCanvasScaler.referenceResolution = t;				
 			}
 		}
