@@ -111,7 +111,7 @@ namespace IxroDor.Zalrofen
             else
             {
                 //Otherwise, if it's the last step, finish. Otherwise, move forward.
-                string submitText = ((UIText)StepManagerUI.FinishButton.transform.GetChild(0).GetComponent<UIText>()).GetActiveState().Text.Value;
+                string submitText = StepManagerUI.FinishButton.transform.GetChild(0).GetComponent<UIText>().GetActiveState().Text.Value;
                 if (submitText == "SUBMIT")
                 {
                     //Hide the submit button!
