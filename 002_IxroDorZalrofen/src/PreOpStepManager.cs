@@ -358,8 +358,8 @@ namespace IxroDor.Zalrofen
 
             if(StepHistory.Count > 0)
             {
-                SnapshotStepData ss = StepHistory[StepHistory.Count - 1];
-                PreopUIRef.RestoreSnapshotState(ss);          
+                SnapshotStepData snapshot = StepHistory[StepHistory.Count - 1];
+                PreopUIRef.RestoreSnapshotState(snapshot);          
                 StepHistory.RemoveAt(StepHistory.Count - 1);
 
                 Debug.Log("REMOVED HISTORY: "+StepHistory.Count);
