@@ -178,10 +178,10 @@ namespace IxroDor.Zalrofen
 			PlayerPrefs.DeleteKey("user");
 			PlayerPrefs.Save();
 
-			StartCoroutine(PhaseOutLogggedInAndShowCreateAccountAndLogin());
+			StartCoroutine(PhaseOutLoggedInAndShowCreateAccountAndLogin());
 		}
 
-		private IEnumerator PhaseOutLogggedInAndShowCreateAccountAndLogin()
+		private IEnumerator PhaseOutLoggedInAndShowCreateAccountAndLogin()
 		{
 			LoggedInUI.GetComponent<UIFramework.UITransitionManager>().TransitionTo("Hiding");
 			yield return new WaitForSeconds(0.3f);
@@ -332,7 +332,7 @@ namespace IxroDor.Zalrofen
 
 			yield return www.Send();
 
-			bool loginSuccesfull = false;
+			bool loginSuccessful = false;
 
 			if (www.isNetworkError)
 			{
@@ -368,12 +368,12 @@ namespace IxroDor.Zalrofen
 				PlayerPrefs.Save();
 
 				RootUIScreen.GetComponent<UIFramework.UITransitionManager>().TransitionTo("Hiding");
-				loginSuccesfull = true;
+				loginSuccessful = true;
 			}
 
 			www.Dispose();
 
-			if (loginSuccesfull)
+			if (loginSuccessful)
 			{
 				LoggedInUI.GetComponent<UIFramework.UIStateManager>().SetActiveStateIfNotActive("Visible");
 				NeedLoginUI.GetComponent<UIFramework.UIStateManager>().SetActiveStateIfNotActive("Hidden");
@@ -402,7 +402,7 @@ namespace IxroDor.Zalrofen
 
 			yield return www.Send();
 
-			bool loginSuccesfull = false;
+			bool loginSuccessful = false;
 
 			if (www.isNetworkError)
 			{
@@ -432,12 +432,12 @@ namespace IxroDor.Zalrofen
 			else
 			{
 				RootUIScreen.GetComponent<UIFramework.UITransitionManager>().TransitionTo("Hiding");
-				loginSuccesfull = true;
+				loginSuccessful = true;
 			}
 
 			www.Dispose();
 
-			if (!loginSuccesfull)
+			if (!loginSuccessful)
 			{
 				CreateAccount_CreateButton.GetComponent<UIFramework.UITransitionManager>().TransitionTo("Normal");
 			}
