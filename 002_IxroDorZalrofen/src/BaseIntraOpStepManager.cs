@@ -146,9 +146,9 @@ namespace IxroDor.Zalrofen
 
                 _allModelAnimators = new Animation[2];
                 var coronalView = ModelDataRef.RootViews[0].transform.GetChild(0).gameObject;
-                var axialView = ModelDataRef.RootViews[1].transform.GetChild(0).gameObject;
+                var sagittalView = ModelDataRef.RootViews[1].transform.GetChild(0).gameObject;
                 _allModelAnimators[0] = coronalView.GetComponent<Animation>();
-                _allModelAnimators[1] = axialView.GetComponent<Animation>();
+                _allModelAnimators[1] = sagittalView.GetComponent<Animation>();
 
                 return _allModelAnimators;
             }
