@@ -28,7 +28,7 @@ namespace IxroDor.Zalrofen
         protected const float DefaultAnimationSpeedForBendKnee = 3.0f;
         protected const float DefaultAnimationSpeedForSideKnee = 0.2f;
 
-        protected const float DefaultModelRotationSpeed = 90.0f;
+        protected const float FlexionPoseAngle = 90.0f;
 
         protected class StepInteractionData
         {
@@ -106,7 +106,7 @@ namespace IxroDor.Zalrofen
 
         public void MeasureFlexionExtensionInstantly()
         {
-            ResetModelPositionRotation(DefaultModelRotationSpeed, IntraOpUIRef.BestUpdatedLimpVarus);
+            ResetModelPositionRotation(FlexionPoseAngle, IntraOpUIRef.BestUpdatedLimpVarus);
             JointMeasurements.Instance.MeasureDistances(IntraOpUIRef, IntraOpUIRef.BestUpdatedLimpVarus);
             FlexionExtensionMeasurements.Instance.UpdateFlexion(IntraOpUIRef.BestUpdatedLimpVarus, JointMeasurements.Instance);
 
@@ -146,9 +146,9 @@ namespace IxroDor.Zalrofen
 
                 _allModelAnimators = new Animation[2];
                 var coronalView = ModelDataRef.RootViews[0].transform.GetChild(0).gameObject;
-                var axialView = ModelDataRef.RootViews[1].transform.GetChild(0).gameObject;
+                var sagittalView = ModelDataRef.RootViews[1].transform.GetChild(0).gameObject;
                 _allModelAnimators[0] = coronalView.GetComponent<Animation>();
-                _allModelAnimators[1] = axialView.GetComponent<Animation>();
+                _allModelAnimators[1] = sagittalView.GetComponent<Animation>();
 
                 return _allModelAnimators;
             }
@@ -243,7 +243,7 @@ namespace IxroDor.Zalrofen
                     boneAngleAfter45[i] = DefaultEulerPerRootViewModel[i];
                     bonePositionAfter45[i] = DefaultPositionPerRootViewModel[i];
 
-                    boneAngleAfter45[i] = new Vector3(boneAngleAfter45[i].x - DefaultModelRotationSpeed, boneAngleAfter45[i].y, boneAngleAfter45[i].z);
+                    boneAngleAfter45[i] = new Vector3(boneAngleAfter45[i].x - FlexionPoseAngle, boneAngleAfter45[i].y, boneAngleAfter45[i].z);
                     bonePositionAfter45[i].y = 2.43f;
                 }
                 yield return StartCoroutine(PlayExtensionFlexAnimation(newFlxAngle, newVarusAngle, oldFlxAngle, oldVarusAngle, AllModelAnimators, isInstant, boneAngleAfter45, bonePositionAfter45));
@@ -385,7 +385,7 @@ namespace IxroDor.Zalrofen
 
                         if (viewAnimator[0]["extFlex"].normalizedTime >= 0.346f)
                         {
-                            SetStraighBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
+                            SetStraightBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
                             for (var i = 0; i < ModelDataRef.RootViews.Length; ++i)
                             {
                                 var rootView = ModelDataRef.RootViews[i];
@@ -435,7 +435,7 @@ namespace IxroDor.Zalrofen
 
                         if (viewAnimator[0]["extFlex"].normalizedTime <= 0.346f)
                         {
-                            SetStraighBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
+                            SetStraightBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
                             for (var i = 0; i < ModelDataRef.RootViews.Length; ++i)
                             {
                                 var rootView = ModelDataRef.RootViews[i];
@@ -483,7 +483,7 @@ namespace IxroDor.Zalrofen
                     }
                 }
 
-                SetStraighBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
+                SetStraightBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
 
                 for (var i = 0; i < viewAnimator.Length; ++i)
                 {
@@ -500,7 +500,7 @@ namespace IxroDor.Zalrofen
             }
             else
             {
-                SetStraighBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
+                SetStraightBlueLinesVisibility(flxAngle, ViewScrollerRef.ActiveView);
             }
         }
 
@@ -512,7 +512,7 @@ namespace IxroDor.Zalrofen
             IntraOpUIRef.BottomBottomLine.GetComponent<UIFramework.UITransformation>().GetActiveState().Rotation.Value = currentRotation;
         }
 
-        protected void SetStraighBlueLinesVisibility(float newFlxAngle, ViewModeId viewId)
+        protected void SetStraightBlueLinesVisibility(float newFlxAngle, ViewModeId viewId)
         {
             if (AppStartupRef.ActiveMode == OperationMode.IntraOpTestMode)
             {

@@ -148,9 +148,9 @@ namespace IxroDor.Zalrofen
             var femurCurrentSize = int.Parse(FemurImplantSize.text);
             femurCurrentSize += 1;
 
-            if (femurCurrentSize > 8)
+            if (femurCurrentSize > PrepareImportedModel.ImplantSizes)
             {
-                femurCurrentSize = 8;
+                femurCurrentSize = PrepareImportedModel.ImplantSizes;
             }
             else
             {
@@ -186,9 +186,9 @@ namespace IxroDor.Zalrofen
             var tibiaCurrentSize = int.Parse(TibiaImplantSize.text);
             tibiaCurrentSize += 1;
 
-            if (tibiaCurrentSize > 8)
+            if (tibiaCurrentSize > PrepareImportedModel.ImplantSizes)
             {
-                tibiaCurrentSize = 8;
+                tibiaCurrentSize = PrepareImportedModel.ImplantSizes;
             }
             else
             {
@@ -440,9 +440,9 @@ namespace IxroDor.Zalrofen
             if (plane.Raycast(ray, out rayTraceDistance))
             {
                 var p = ray.GetPoint(rayTraceDistance);
-                var resu = Vector3.Distance(point, p);
+                var distance = Vector3.Distance(point, p);
                 UnityEngine.Debug.DrawRay(ray.origin, ray.direction * rayTraceDistance, Color.red);
-                return resu;
+                return distance;
             }
             else
             {

@@ -328,7 +328,7 @@ namespace IxroDor.Zalrofen
                         femurIndexValue = tibiaIndexValue - 1;
                     }
 
-                    femurIndexValue = Mathf.Clamp(femurIndexValue, 1, 8);
+                    femurIndexValue = Mathf.Clamp(femurIndexValue, 1, PrepareImportedModel.ImplantSizes);
 
                     IntraOpUIRef.SetFemurImplantSize(femurIndexValue);
                     break;
@@ -348,7 +348,7 @@ namespace IxroDor.Zalrofen
                         tibiaIndexValueX = femurIndexValueX - 1;
                     }
 
-                    tibiaIndexValueX = Mathf.Clamp(tibiaIndexValueX, 1, 8);
+                    tibiaIndexValueX = Mathf.Clamp(tibiaIndexValueX, 1, PrepareImportedModel.ImplantSizes);
 
                     IntraOpUIRef.SetTibiaImplantSize(tibiaIndexValueX);
                     break;
@@ -392,7 +392,7 @@ namespace IxroDor.Zalrofen
 
 
                         float varusValgus = 0;
-                        float flex = 90;
+                        float flex = FlexionPoseAngle;
 
                        
                         varusValgus = IntraOpUIRef.TestCardUIRef.TestRangesToUse.RandomAlignmentExtension;
@@ -495,7 +495,7 @@ namespace IxroDor.Zalrofen
 
             if (view == ViewModeId.Saggital)
             {
-                SetStraighBlueLinesVisibility(IntraOpUIRef.BestUpdatedValueForFlxAngle, view);
+                SetStraightBlueLinesVisibility(IntraOpUIRef.BestUpdatedValueForFlxAngle, view);
             }
 
             switch (view)
@@ -518,7 +518,7 @@ namespace IxroDor.Zalrofen
             }
 
             IntraOpUIRef.ApplyLimbFlextionBgColour(-999);
-            SetStraighBlueLinesVisibility(IntraOpUIRef.BestUpdatedValueForFlxAngle, view);
+            SetStraightBlueLinesVisibility(IntraOpUIRef.BestUpdatedValueForFlxAngle, view);
 
 
             if (AppStartupRef.ActiveMode == OperationMode.IntraOpTestMode)
@@ -572,7 +572,7 @@ namespace IxroDor.Zalrofen
 
             AnchorManagementRef.SetAllTibiaToBeSameAsFemurBasedOnCoronalAncorPosition();
 
-            SetStraighBlueLinesVisibility(0, ViewScrollerRef.ActiveView);
+            SetStraightBlueLinesVisibility(0, ViewScrollerRef.ActiveView);
 
             ApplyCSG();
 

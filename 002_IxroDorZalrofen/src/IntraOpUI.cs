@@ -130,7 +130,7 @@ namespace IxroDor.Zalrofen
 
         public GameObject[] RectangleLinesTopToRight;
 
-        private bool rectangleVisiableOverride = false;
+        private bool rectangleVisibleOverride = false;
         #endregion
 
         #region Testmode UI stuff
@@ -258,7 +258,7 @@ namespace IxroDor.Zalrofen
                 TibiaImplantSizeBox.GetComponent<UIStateManager>().SetActiveStateIfNotActive("Disabled", true);
             }
 
-            rectangleVisiableOverride = true;
+            rectangleVisibleOverride = true;
 
 
             // NOTE: Undo step manager bug.
@@ -304,7 +304,7 @@ namespace IxroDor.Zalrofen
         }
         public void SetRectangleVisiblityTo(bool visible)
         {
-            visible = rectangleVisiableOverride && visible;
+            visible = rectangleVisibleOverride && visible;
             for (int i = 0; i < RectangleLinesTopToRight.Length; i++)
             {
                 RectangleLinesTopToRight[i].SetActive(visible);
@@ -937,7 +937,7 @@ namespace IxroDor.Zalrofen
             imageRectTransform.sizeDelta = new Vector2(pointDifference.magnitude, fatSize);
             imageRectTransform.anchoredPosition = pointA;
 
-            float angle = Mathf.Atan2(pointDifference.y, pointDifference.x) * 57.29578F;
+            float angle = Mathf.Atan2(pointDifference.y, pointDifference.x) * Mathf.Rad2Deg;
             imageRectTransform.localRotation = Quaternion.Euler(0, 0, angle);
         }
 
@@ -1030,32 +1030,32 @@ namespace IxroDor.Zalrofen
 
 
 
-            float limblfv = 0f;
-            float limblfv2 = 0f;
+            float targetLimbFlexion = 0f;
+            float targetLimbVarus = 0f;
 
-            float ms_limblfv = float.Parse(LimbVarus.text.Remove(LimbVarus.text.Length - 1));
-            if (LimbVarusName.text == "Limb varus") ms_limblfv = -ms_limblfv;
+            float shownLimbVarus = float.Parse(LimbVarus.text.Remove(LimbVarus.text.Length - 1));
+            if (LimbVarusName.text == "Limb varus") shownLimbVarus = -shownLimbVarus;
 
             if (StepManagerRef.CurrentStepActive != null)
             {
-                limblfv = StepManagerRef.CurrentStepActive.flxAngle;
-                limblfv2 = StepManagerRef.CurrentStepActive.varusAngle;
+                targetLimbFlexion = StepManagerRef.CurrentStepActive.flxAngle;
+                targetLimbVarus = StepManagerRef.CurrentStepActive.varusAngle;
             }
             else
             {
-                limblfv2 = TestCardUIRef.TestRangesToUse.RandomAlignmentExtension;
-                limblfv = BestUpdatedValueForFlxAngle;
+                targetLimbVarus = TestCardUIRef.TestRangesToUse.RandomAlignmentExtension;
+                targetLimbFlexion = BestUpdatedValueForFlxAngle;
             }
 
 
 
             if (limbFlexionCounter != null) StopCoroutine(limbFlexionCounter);
             if (limbVarusCounter != null) StopCoroutine(limbVarusCounter);
-            limbFlexionCounter = StartCoroutine(SpeedometerChange(currentTextboxLimbFlexionAngle, limblfv, LimbFlexion, Color.white, false, true, false, true));
-            limbVarusCounter = StartCoroutine(SpeedometerChange(ms_limblfv, limblfv2, LimbVarus, new Color(1f, 1f, 1f, LimbVarus.color.a), true, false, false));
+            limbFlexionCounter = StartCoroutine(SpeedometerChange(currentTextboxLimbFlexionAngle, targetLimbFlexion, LimbFlexion, Color.white, false, true, false, true));
+            limbVarusCounter = StartCoroutine(SpeedometerChange(shownLimbVarus, targetLimbVarus, LimbVarus, new Color(1f, 1f, 1f, LimbVarus.color.a), true, false, false));
 
-            float capturedJointValueAFemur = 0;
-            float capturedJointValueAFemur2 = 0;
+            float femurAngle = 0;
+            float tibiaAngle = 0;
 
 
             // NOTE: ITS ONLY "VARUS" ON CT CORONAL PLANE (angle flexion)!
@@ -1093,13 +1093,13 @@ namespace IxroDor.Zalrofen
                 switch (ViewScroller.ActiveView)
                 {
                     case ViewModeId.Coronal:
-                        capturedJointValueAFemur = jointMeasureIntraop.FemurVarusValgus;
-                        capturedJointValueAFemur2 = jointMeasureIntraop.TibialVarusValgus;
+                        femurAngle = jointMeasureIntraop.FemurVarusValgus;
+                        tibiaAngle = jointMeasureIntraop.TibialVarusValgus;
 
 
                         if (IsAngleFlexionSubView)
                         {
-                            capturedJointValueAFemur = jointMeasureIntraop.FemurInternalExternalRotation;
+                            femurAngle = jointMeasureIntraop.FemurInternalExternalRotation;
 
                         }
 
@@ -1107,8 +1107,8 @@ namespace IxroDor.Zalrofen
 
                     case ViewModeId.Saggital:
                     case ViewModeId.VirtualFront:
-                        capturedJointValueAFemur = jointMeasureIntraop.FemurFlexionExtensionRotation;
-                        capturedJointValueAFemur2 = jointMeasureIntraop.TibialPosteriorAnteriorSlope;
+                        femurAngle = jointMeasureIntraop.FemurFlexionExtensionRotation;
+                        tibiaAngle = jointMeasureIntraop.TibialPosteriorAnteriorSlope;
                         break;
 
                     default:
@@ -1116,27 +1116,27 @@ namespace IxroDor.Zalrofen
                         break;
                 }
 
-                SetNiceNumberWholeNumber(CapturedValueTop, Math.Abs(capturedJointValueAFemur), true);
-                SetNiceNumberWholeNumber(CapturedValueBottom, Math.Abs(capturedJointValueAFemur2), true);
+                SetNiceNumberWholeNumber(CapturedValueTop, Math.Abs(femurAngle), true);
+                SetNiceNumberWholeNumber(CapturedValueBottom, Math.Abs(tibiaAngle), true);
 
                 switch (ViewScroller.ActiveView)
                 {
                    case ViewModeId.Coronal:
 
-                        CapturedValueNameTop.text = jointMeasureIntraop.GetVarusValgus(capturedJointValueAFemur, BoneType.Femur);
-                        CapturedValueNameBottom.text = jointMeasureIntraop.GetVarusValgus(capturedJointValueAFemur2, BoneType.Tibia);
+                        CapturedValueNameTop.text = jointMeasureIntraop.GetVarusValgus(femurAngle, BoneType.Femur);
+                        CapturedValueNameBottom.text = jointMeasureIntraop.GetVarusValgus(tibiaAngle, BoneType.Tibia);
 
                         if (IsAngleFlexionSubView)
                         {
-                            CapturedValueNameTop.text = jointMeasureIntraop.GetExternalInternal(capturedJointValueAFemur, BoneType.Femur);
+                            CapturedValueNameTop.text = jointMeasureIntraop.GetExternalInternal(femurAngle, BoneType.Femur);
                         }
 
                         break;
 
                     case ViewModeId.Saggital:
                     case ViewModeId.VirtualFront:
-                        CapturedValueNameTop.text = jointMeasureIntraop.GetFlexionExtension(capturedJointValueAFemur);
-                        CapturedValueNameBottom.text = jointMeasureIntraop.GetSlope(capturedJointValueAFemur2);
+                        CapturedValueNameTop.text = jointMeasureIntraop.GetFlexionExtension(femurAngle);
+                        CapturedValueNameBottom.text = jointMeasureIntraop.GetSlope(tibiaAngle);
                         break;
                 }
             }
@@ -1221,7 +1221,7 @@ namespace IxroDor.Zalrofen
             RightMidTop.gameObject.SetActive(limbFlexionInRange);
             RightMidMid.gameObject.SetActive(limbFlexionInRange);
             RightMidBottom.gameObject.SetActive(limbFlexionInRange);
-            rectangleVisiableOverride = limbFlexionInRange;
+            rectangleVisibleOverride = limbFlexionInRange;
 
             SetRectangleVisiblityTo(limbFlexionInRange);
         }
@@ -1367,32 +1367,32 @@ namespace IxroDor.Zalrofen
         }
 
         #region Button handlng
-        public void DisableAllMainInteractionButtonsExcept(GameObject[] excpetionButtons)
+        public void DisableAllMainInteractionButtonsExcept(GameObject[] exceptionButtons)
         {
-            if (IsExceptionButton(excpetionButtons, ButtonCapture) == false) ButtonCapture.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonCapture) == false) ButtonCapture.GetComponent<UITransitionManager>().TransitionTo("Disabled");
 
 
             if(DeviceScreenManager.DeviceMode == DeviceModeId.Tablet)
             {
-                if (IsExceptionButton(excpetionButtons, IPAD_ButtonKeypadSaggitalFemurRotateLeft) == false) IPAD_ButtonKeypadSaggitalFemurRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-                if (IsExceptionButton(excpetionButtons, IPAD_ButtonKeypadSaggitalFemurRotateRight) == false) IPAD_ButtonKeypadSaggitalFemurRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-                if (IsExceptionButton(excpetionButtons, IPAD_ButtonKeypadSaggitalTibiaRotateLeft) == false) IPAD_ButtonKeypadSaggitalTibiaRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-                if (IsExceptionButton(excpetionButtons, IPAD_ButtonKeypadSaggitalTibiaRotateRight) == false) IPAD_ButtonKeypadSaggitalTibiaRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+                if (IsExceptionButton(exceptionButtons, IPAD_ButtonKeypadSaggitalFemurRotateLeft) == false) IPAD_ButtonKeypadSaggitalFemurRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+                if (IsExceptionButton(exceptionButtons, IPAD_ButtonKeypadSaggitalFemurRotateRight) == false) IPAD_ButtonKeypadSaggitalFemurRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+                if (IsExceptionButton(exceptionButtons, IPAD_ButtonKeypadSaggitalTibiaRotateLeft) == false) IPAD_ButtonKeypadSaggitalTibiaRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+                if (IsExceptionButton(exceptionButtons, IPAD_ButtonKeypadSaggitalTibiaRotateRight) == false) IPAD_ButtonKeypadSaggitalTibiaRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
 
             }
 
-            if (IsExceptionButton(excpetionButtons, ButtonKeypadTopRotateLeft) == false) ButtonKeypadTopRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-            if (IsExceptionButton(excpetionButtons, ButtonKeypadTopRotateRight) == false) ButtonKeypadTopRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-            if (IsExceptionButton(excpetionButtons, ButtonKeypadBottomRotateLeft) == false) ButtonKeypadBottomRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-            if (IsExceptionButton(excpetionButtons, ButtonKeypadBottomRotateRight) == false) ButtonKeypadBottomRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonKeypadTopRotateLeft) == false) ButtonKeypadTopRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonKeypadTopRotateRight) == false) ButtonKeypadTopRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonKeypadBottomRotateLeft) == false) ButtonKeypadBottomRotateLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonKeypadBottomRotateRight) == false) ButtonKeypadBottomRotateRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
 
-            if (IsExceptionButton(excpetionButtons, ButtonTopMoveUp) == false) ButtonTopMoveUp.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-            if (IsExceptionButton(excpetionButtons, ButtonTopMoveDown) == false) ButtonTopMoveDown.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-            if (IsExceptionButton(excpetionButtons, ButtonBottomMoveUp) == false) ButtonBottomMoveUp.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-            if (IsExceptionButton(excpetionButtons, ButtonBottomMoveDown) == false) ButtonBottomMoveDown.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonTopMoveUp) == false) ButtonTopMoveUp.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonTopMoveDown) == false) ButtonTopMoveDown.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonBottomMoveUp) == false) ButtonBottomMoveUp.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonBottomMoveDown) == false) ButtonBottomMoveDown.GetComponent<UITransitionManager>().TransitionTo("Disabled");
 
-            if (IsExceptionButton(excpetionButtons, ButtonTopMoveRight) == false) ButtonTopMoveRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
-            if (IsExceptionButton(excpetionButtons, ButtonTopMoveLeft) == false) ButtonTopMoveLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonTopMoveRight) == false) ButtonTopMoveRight.GetComponent<UITransitionManager>().TransitionTo("Disabled");
+            if (IsExceptionButton(exceptionButtons, ButtonTopMoveLeft) == false) ButtonTopMoveLeft.GetComponent<UITransitionManager>().TransitionTo("Disabled");
         }
 
         public void ResetTabletStuffForRetry()
@@ -1458,7 +1458,7 @@ namespace IxroDor.Zalrofen
             var textLeftForExtension = CapturedTextValueTopLeft.gameObject;
             var textRightForExtension = CapturedTextValueTopRight.gameObject;
 
-            var extentsionLabel = CapturePoseTopLabel;
+            var extensionLabel = CapturePoseTopLabel;
             var flexionLabel = CapturePoseBottomLabel;
 
             if(IsAngleFlexionSubView)
@@ -1466,11 +1466,11 @@ namespace IxroDor.Zalrofen
                 textLeftForExtension = CapturedTextValueBottomLeft.gameObject;
                 textRightForExtension = CapturedTextValueBottomRight.gameObject;
 
-                extentsionLabel = CapturePoseBottomLabel;
+                extensionLabel = CapturePoseBottomLabel;
                 flexionLabel = CapturePoseTopLabel;
             }
 
-            extentsionLabel.GetComponent<TextMeshProUGUI>().color = new Color(0f, 1, 209f/255f);
+            extensionLabel.GetComponent<TextMeshProUGUI>().color = new Color(0f, 1, 209f/255f);
             flexionLabel.GetComponent<TextMeshProUGUI>().color = Color.white;
 
             textLeftForExtension.GetComponent<TextMeshProUGUI>().text = LeftMidMid.text;
@@ -1486,7 +1486,7 @@ namespace IxroDor.Zalrofen
             var captureBoxLeft = CapturedTextValueTopLeft.gameObject;
             var captureBoxRight = CapturedTextValueTopRight.gameObject;
 
-            var extentsionLabel = CapturePoseTopLabel;
+            var extensionLabel = CapturePoseTopLabel;
             var flexionLabel = CapturePoseBottomLabel;
 
             if (IsAngleFlexionSubView)
@@ -1494,7 +1494,7 @@ namespace IxroDor.Zalrofen
                 captureBoxLeft = CapturedTextValueBottomLeft.gameObject;
                 captureBoxRight = CapturedTextValueBottomRight.gameObject;
 
-                extentsionLabel = CapturePoseBottomLabel;
+                extensionLabel = CapturePoseBottomLabel;
                 flexionLabel = CapturePoseTopLabel;
             }
 
@@ -1541,7 +1541,7 @@ namespace IxroDor.Zalrofen
 
 
 
-            extentsionLabel.GetComponent<TextMeshProUGUI>().color = new Color(0f, 1, 209f / 255f);
+            extensionLabel.GetComponent<TextMeshProUGUI>().color = new Color(0f, 1, 209f / 255f);
             flexionLabel.GetComponent<TextMeshProUGUI>().color = Color.white;
 
             captureBoxLeft.GetComponent<TextMeshProUGUI>().text = LeftMidMid.text;
