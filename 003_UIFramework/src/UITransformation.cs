@@ -249,7 +249,7 @@ namespace UIFramework
 
 
 
-            if (activeState.HorizontaAlignment.Binding == BindingType.Stored)
+            if (activeState.HorizontaAlignment.Binding == UIDataBindId.None)
             {
                 activeState.HorizontaAlignment.SetValueOnly(horizontalAlign);
             }
@@ -259,7 +259,7 @@ namespace UIFramework
             }
 
 
-            if (activeState.VerticalAlignment.Binding == BindingType.Stored)
+            if (activeState.VerticalAlignment.Binding == UIDataBindId.None)
             {
                 activeState.VerticalAlignment.SetValueOnly(verticalAlign);
             }
@@ -269,7 +269,7 @@ namespace UIFramework
             }
 
 
-            if (activeState.Scale.Binding == BindingType.Stored)
+            if (activeState.Scale.Binding == UIDataBindId.None)
             {
                 activeState.Scale.SetValueOnly(rectTransform.localScale);
             }
@@ -279,7 +279,7 @@ namespace UIFramework
             }
 
 
-            if (activeState.Rotation.Binding == BindingType.Stored)
+            if (activeState.Rotation.Binding == UIDataBindId.None)
             {
                 activeState.Rotation.SetValueOnly(rectTransform.localRotation.eulerAngles);
             }
@@ -289,7 +289,7 @@ namespace UIFramework
             }
 
             
-            if (activeState.HorizontaPivot.Binding == BindingType.Stored)
+            if (activeState.HorizontaPivot.Binding == UIDataBindId.None)
             {
                 if ((UIHorizontaPivotAlignmentId)activeState.HorizontaPivot.Value == UIHorizontaPivotAlignmentId.Custom)
                 {
@@ -319,7 +319,7 @@ namespace UIFramework
             }
 
 
-            if (activeState.VerticalPivot.Binding == BindingType.Stored)
+            if (activeState.VerticalPivot.Binding == UIDataBindId.None)
             {
                 if ((UIVerticalPivotAlignmentId)activeState.VerticalPivot.Value == UIVerticalPivotAlignmentId.Custom)
                 {
@@ -349,12 +349,12 @@ namespace UIFramework
             }
 
 
-            if ((activeState.Width.Binding == BindingType.Stored) && (activeState.IsWidthStretched == false))
+            if ((activeState.Width.Binding == UIDataBindId.None) && (activeState.IsWidthStretched == false))
             {
                 activeState.Width.SetValueOnly(rectTransform.sizeDelta.x);
             }
 
-            if (activeState.X.Binding == BindingType.Stored)
+            if (activeState.X.Binding == UIDataBindId.None)
             {
 
                 if (activeState.IsWidthStretched)
@@ -375,12 +375,12 @@ namespace UIFramework
             
             
 
-            if ((activeState.Height.Binding == BindingType.Stored) && (activeState.IsHeightStretched == false))
+            if ((activeState.Height.Binding == UIDataBindId.None) && (activeState.IsHeightStretched == false))
             {
                 activeState.Height.SetValueOnly(rectTransform.sizeDelta.y);
             }
 
-            if (activeState.Y.Binding == BindingType.Stored)
+            if (activeState.Y.Binding == UIDataBindId.None)
             {
                 if (activeState.IsHeightStretched)
                 {
@@ -398,7 +398,7 @@ namespace UIFramework
                 activeState.ApplyModifiedY(activeState.Y.Value, (UIVerticalAlignmentId)activeState.VerticalAlignment.Value, activeState.MarginTop.Value, activeState.MarginBottom.Value);
             }
 
-            if (activeState.Width.Binding == BindingType.Stored)
+            if (activeState.Width.Binding == UIDataBindId.None)
             {
                 if (activeState.IsWidthStretched)
                 {
@@ -420,7 +420,7 @@ namespace UIFramework
                 }
             }
 
-            if (activeState.Height.Binding == BindingType.Stored)
+            if (activeState.Height.Binding == UIDataBindId.None)
             {
                 if (activeState.IsHeightStretched)
                 {
@@ -599,12 +599,12 @@ namespace UIFramework
             settings.ApplyModifiedY(newY, verticalAlignment, newMarginTop, newMarginBottom);
             settings.ApplyModifiedZ(newZ);
 
-            if ((settings.Width.Binding == BindingType.Stored) && (settings.IsWidthStretched == false))
+            if ((settings.Width.Binding == UIDataBindId.None) && (settings.IsWidthStretched == false))
             {
                 settings.ApplyModifiedWidth(newWidth);
             }
 
-            if ((settings.Height.Binding == BindingType.Stored) && (settings.IsHeightStretched == false))
+            if ((settings.Height.Binding == UIDataBindId.None) && (settings.IsHeightStretched == false))
             {
                 settings.ApplyModifiedHeight(newHeight);
             }
