@@ -121,11 +121,11 @@ namespace UIFramework
         /// </param>
         public void TransitionTo(string newState)
         {
-            var dcc = (this.gameObject.GetComponent<UIStateManager>()) as UIStateManager;
-            UIMasterState toState = dcc.GetState(newState) as UIMasterState;
-            UIMasterState fromState = dcc.GetState(dcc.ActiveState) as UIMasterState;
+            var stateManager = this.gameObject.GetComponent<UIStateManager>();
+            UIMasterState toState = stateManager.GetState(newState);
+            UIMasterState fromState = stateManager.GetState(stateManager.ActiveState);
 
-            if (((object)toState) != ((object)fromState))
+            if (toState != fromState)
                 ChangeStateWithTransitionOrImmediately(this.gameObject, fromState.UniqueId, toState.UniqueId);
         }
         public static void ChangeStateWithTransitionOrImmediately(GameObject gameObject, uint fromStateName, uint toStateName)
@@ -154,7 +154,7 @@ namespace UIFramework
                     }
                     stateMgr.SetActiveState(_toState.StateName, true, false);
                 }
-                else if (((object)transition) == ((object)tmgr.ActiveTransition))
+                else if (transition == tmgr.ActiveTransition)
                 {
                     Debug.Log("Warning: " + gameObject.name + " is already transition to this state... no changes will be made.");
                 }
@@ -166,8 +166,8 @@ namespace UIFramework
                     tmgr.TimeDelay = transition.Delay.Value;
                     tmgr.TimeLength = transition.Length.Value;
                     tmgr.TransitionType = (UITransitionTypeId)transition.TransitionStyle.Value;
-                    tmgr.fromState = stateMgr.GetStateFromId(transition.From) as UIMasterState;
-                    tmgr.toState = stateMgr.GetStateFromId(transition.To) as UIMasterState;
+                    tmgr.fromState = stateMgr.GetStateFromId(transition.From);
+                    tmgr.toState = stateMgr.GetStateFromId(transition.To);
 
                     if (transition.Delay.Value == 0f)
                     {
