@@ -128,7 +128,7 @@ namespace UIFramework
             if (toState != fromState)
                 ChangeStateWithTransitionOrImmediately(this.gameObject, fromState.UniqueId, toState.UniqueId);
         }
-        public static void ChangeStateWithTransitionOrImmediately(GameObject gameObject, uint fromStateName, uint toStateName)
+        public static void ChangeStateWithTransitionOrImmediately(GameObject gameObject, uint fromStateId, uint toStateId)
         {
 
             UITransitionManager tmgr = gameObject.GetComponent<UITransitionManager>();
@@ -140,17 +140,17 @@ namespace UIFramework
             }
             if (tmgr == null)
             {
-                stateMgr.SetActiveState(stateMgr.GetState(toStateName).StateName, true, false);
+                stateMgr.SetActiveState(stateMgr.GetState(toStateId).StateName, true, false);
             }
             else
             {
-                UIStateTransition transition = tmgr.GetTransitionBetweenStates(fromStateName, toStateName);
+                UIStateTransition transition = tmgr.GetTransitionBetweenStates(fromStateId, toStateId);
                 if (transition == null)
                 {
-                    UIMasterState _toState = stateMgr.GetState(toStateName);
+                    UIMasterState _toState = stateMgr.GetState(toStateId);
                     if (_toState == null)
                     {
-                        _toState = stateMgr.GetState(toStateName);
+                        _toState = stateMgr.GetState(toStateId);
                     }
                     stateMgr.SetActiveState(_toState.StateName, true, false);
                 }
@@ -171,7 +171,7 @@ namespace UIFramework
 
                     if (transition.Delay.Value == 0f)
                     {
-                        tmgr.StartTheTransition(fromStateName, toStateName);
+                        tmgr.StartTheTransition(fromStateId, toStateId);
                     }
                 }
             }
@@ -192,7 +192,7 @@ namespace UIFramework
                     }
                     else
                     {
-                        UITransitionManager.ChangeStateWithTransitionOrImmediately(stateMgr.StateManagedObjects[i].gameObject, fromStateName, toStateName);
+                        UITransitionManager.ChangeStateWithTransitionOrImmediately(stateMgr.StateManagedObjects[i].gameObject, fromStateId, toStateId);
                     }
                 }
             }
@@ -200,7 +200,7 @@ namespace UIFramework
 
 
 
-        void StartTheTransition(uint fromStateName, uint toStateName)
+        void StartTheTransition(uint fromStateId, uint toStateId)
         {
             var myOwners = GetComponents<UIBaseStateOwner>();
 
@@ -211,7 +211,7 @@ namespace UIFramework
             }
 
             // Update states to new final values.
-            StateManager.SetActiveState(StateManager.GetState(toStateName).StateName, false, false);
+            StateManager.SetActiveState(StateManager.GetState(toStateId).StateName, false, false);
 
             for (int i = 0; i < myOwners.Length; i++)
             {
