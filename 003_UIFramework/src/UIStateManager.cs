@@ -192,9 +192,9 @@ namespace UIFramework {
         }
 
         private void AbandonTransitions() {
-            var transition = GetComponent<UITransitionManager>();
-            if (transition != null) {
-                transition.AbandonTransition();
+            var transitionManager = GetComponent<UITransitionManager>();
+            if (transitionManager != null) {
+                transitionManager.AbandonTransition();
             }
         }
 
@@ -203,13 +203,13 @@ namespace UIFramework {
                 AbandonTransitions();
             }
             // Update subs for this manager:
-            var allStates = gameObject.GetComponents<UIBaseStateOwner>();
-            for (int i = 0; i < allStates.Length; i++) {
-                allStates[i].UnsubscribeActiveState();
+            var stateOwners = gameObject.GetComponents<UIBaseStateOwner>();
+            for (int i = 0; i < stateOwners.Length; i++) {
+                stateOwners[i].UnsubscribeActiveState();
             }
             _ActiveState = newState;
-            for (int i = 0; i < allStates.Length; i++) {
-                allStates[i].SetActiveStateAndSubscribe(_ActiveState);
+            for (int i = 0; i < stateOwners.Length; i++) {
+                stateOwners[i].SetActiveStateAndSubscribe(_ActiveState);
             }
 
             // Update state managed objects

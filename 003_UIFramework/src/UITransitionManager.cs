@@ -85,9 +85,9 @@ namespace UIFramework
                 if ((TimeDelay <= 0f) || (TriggeredDelayedTransition == true))
                 {
 
-                    foreach (var uio in GetComponents<UIBaseStateOwner>())
+                    foreach (var owner in GetComponents<UIBaseStateOwner>())
                     {
-                        uio.UpdateStateTransition(TimeStarted + TimeDelay, TimeLength, TransitionType);
+                        owner.UpdateStateTransition(TimeStarted + TimeDelay, TimeLength, TransitionType);
                     }
 
                     if (IsFinished)
