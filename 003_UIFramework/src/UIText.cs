@@ -112,7 +112,7 @@ namespace UIFramework
         }
         public virtual void ApplyModifiedFontSize(int fontSize)
         {
-            GetComponent<UnityEngine.UI.Text>().fontSize = (int)fontSize;
+            GetComponent<UnityEngine.UI.Text>().fontSize = fontSize;
         }
         public virtual void ApplyModifiedLineSpacing(float lineSpace)
         {
@@ -133,9 +133,8 @@ namespace UIFramework
             float myLayerAlpha = 1.0f;
 
             UIHelpers.GetAggegatedLayerAlpha(ref myLayerAlpha, this.transform);
-            float alphaAggregate = myLayerAlpha;
 
-            Color colorToSetOnText = new Color(valueColor.r, valueColor.g, valueColor.b, valueColor.a * alphaAggregate);
+            Color colorToSetOnText = new Color(valueColor.r, valueColor.g, valueColor.b, valueColor.a * myLayerAlpha);
 
             var text = GetComponent<UnityEngine.UI.Text>();
             if (text != null)

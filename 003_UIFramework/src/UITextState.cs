@@ -321,11 +321,10 @@ namespace UIFramework
 
             float alphaLayerMulti = 1.0f;
             UIHelpers.GetAggegatedLayerAlpha(ref alphaLayerMulti, StateOwner.transform);
-            float alphaValue = alphaLayerMulti;
             UnityEngine.Color newColor = Color.Value;
             newColor.a = ColorAlpha.Value;
             //Modify by alpha
-            UnityEngine.Color newColorWithAlpha = new UnityEngine.Color(newColor.r, newColor.g, newColor.b, newColor.a * alphaValue);
+            UnityEngine.Color newColorWithAlpha = new UnityEngine.Color(newColor.r, newColor.g, newColor.b, newColor.a * alphaLayerMulti);
             UnityEngine.UI.Text textVisual = StateOwner.GetComponent<UnityEngine.UI.Text>();
             if(textVisual != null)
             {
