@@ -65,23 +65,23 @@ namespace UIFramework {
             float imageAlpha = 1.0f;
             UIHelpers.GetAggegatedLayerAlpha(ref imageAlpha, transform);
 
-            var applyArgs = new Color(valueColor.r, valueColor.g, valueColor.b, valueColor.a * imageAlpha);
+            var colorToApply = new Color(valueColor.r, valueColor.g, valueColor.b, valueColor.a * imageAlpha);
             var image = GetComponent<Image>();
             
             if (image != null) {
-                image.color = applyArgs;
+                image.color = colorToApply;
                 if (image.material != null && image.defaultMaterial != image.material) {
                     // assuming this is UIMaterial, it should have a reserved _Color variable
-                    image.material.color = applyArgs;
+                    image.material.color = colorToApply;
                 }
             } else {
                 var rawImage = GetComponent<RawImage>();
                 if (rawImage != null) {
-                    rawImage.color = applyArgs;
+                    rawImage.color = colorToApply;
 
                     if (rawImage.material != null && rawImage.defaultMaterial != rawImage.material) {
                         // assuming this is UIMaterial, it should have a reserved _Color variable
-                        rawImage.material.color = applyArgs;
+                        rawImage.material.color = colorToApply;
                     }
                 }
             }

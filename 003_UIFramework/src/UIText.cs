@@ -67,13 +67,13 @@ namespace UIFramework
         public override void UpdateStateTransition(float timeStarted, float timeLength, UITransitionTypeId transitionType)
         {
             var settings = GetActiveState();
-            var mui = this.GetComponent<UIText>();
+            var uiText = this.GetComponent<UIText>();
             Color newColorValue = settings.Color.Value;
             newColorValue.a = settings.ColorAlpha.Value;
 
             Color currentValueColor = UITweening.GetValue(TransitionColor, newColorValue, transitionType, timeStarted, timeLength);
 
-            mui.ApplyModifiedColor(currentValueColor);
+            uiText.ApplyModifiedColor(currentValueColor);
         }
         
 
