@@ -106,8 +106,6 @@ namespace UIFramework
 
         public void ChangeImageType(UIBrushId newId)
         {
-            Image wasImageComponent = StateOwner.GetComponent<Image>();
-            RawImage wasRawImageComponent = StateOwner.GetComponent<RawImage>();
             if ((UIBrushId)ImageType.Value == newId)
             {
                 return;
