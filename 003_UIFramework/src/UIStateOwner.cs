@@ -13,8 +13,7 @@ namespace UIFramework {
         public override void CreateListWithAllStates(List<UIBaseState> stateList) {
             List<Q> myStates = GetListWithMyStates();
             for (int i = 0; i != myStates.Count; i++) {
-                UIBaseState curState = myStates[i];
-                stateList.Add(curState);
+                stateList.Add(myStates[i]);
             }
         }
 
