@@ -158,7 +158,7 @@ namespace UIFramework
             {
                 verticalPivot = UIVerticalPivotAlignmentId.Top;
             }
-            myState.VerticalPivot.SetValue((Enum)verticalPivot);
+            myState.VerticalPivot.SetValue(verticalPivot);
             if (verticalPivot == UIVerticalPivotAlignmentId.Custom)
             {
                 myState.CustomVerticalPivot.SetValue(1-pivot.y);
