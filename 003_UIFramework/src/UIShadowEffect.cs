@@ -41,10 +41,10 @@ namespace UIFramework {
         protected void ApplyShadow(List<UIVertex> verts, Color color, int start, int end, float x, float y) {
             UIVertex vt;
 
-            var neededCpacity = verts.Count * 2;
+            var neededCapacity = verts.Count * 2;
         
-            if (verts.Capacity < neededCpacity) {
-                verts.Capacity = neededCpacity;
+            if (verts.Capacity < neededCapacity) {
+                verts.Capacity = neededCapacity;
             }
 
             for (int i = start; i < end; ++i) {
@@ -77,8 +77,8 @@ namespace UIFramework {
             var activeDistance = activeState.ShadowDistance.Value;
 
             // apply transition
-            var activeTransition = GetComponent<UITransitionManager>();
-            if (activeTransition.ActiveTransition != null) {
+            var transitionManager = GetComponent<UITransitionManager>();
+            if (transitionManager.ActiveTransition != null) {
                 var normalColor = TransitionShadowColor;
                 var normalDistance = TransitionDistance;
                 TransitionActiveColor = UITweening.GetValue(normalColor, activeColor, transitionType, timeStarted, timeLength);
@@ -91,8 +91,8 @@ namespace UIFramework {
             var activeState = GetActiveState();
             if (activeState.ShadowEnabled.Value == true)
             {
-                var activeTransition = GetComponent<UITransitionManager>();
-                if (activeTransition == null || activeTransition.ActiveTransition == null) {
+                var transitionManager = GetComponent<UITransitionManager>();
+                if (transitionManager == null || transitionManager.ActiveTransition == null) {
                     TransitionActiveColor = activeState.ShadowColor.Value;
                     TransitionActiveDistance = activeState.ShadowDistance.Value;
                 }
