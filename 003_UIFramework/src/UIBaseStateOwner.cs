@@ -20,7 +20,7 @@ namespace UIFramework
         public abstract void SetActiveStateAndSubscribe(string stateName);
         public abstract void ClearAllStatesExceptDefault();
         public abstract void RenameStateTo(string currentName, string newName);
-        public abstract void DeleteSTate(string currentName);
+        public abstract void DeleteState(string currentName);
         public abstract void RenameDefaultStateTo(string newName);
         public abstract void CreateState(string exactName);
 

@@ -109,7 +109,7 @@ namespace UIFramework {
             }
         }
 
-        public override void DeleteSTate(string currentName) {
+        public override void DeleteState(string currentName) {
             List<Q> myStates = GetListWithMyStates();
             for (int i = 0; i != myStates.Count; i++) {
                 if (myStates[i].StateName == currentName) {

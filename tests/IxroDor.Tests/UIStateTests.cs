@@ -71,7 +71,7 @@ namespace IxroDor.Tests
             });
             UIStateColor pressed = image.GetState("Pressed").Color;
             pressed.Bind(image.GetState("Hover").Color, image);
-            image.DeleteSTate("Hover");
+            image.DeleteState("Hover");
             pressed.BoundObject.cachedPointer = null; // not saved: found again by id after a load
 
             states.SetActiveState("Pressed");
