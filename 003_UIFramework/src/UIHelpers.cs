@@ -25,7 +25,7 @@ namespace UIFramework
         /// <summary>
         /// Multiplies alpha by the layer alpha of every UIAppearence on the transform and above it
         /// </summary>
-        public static void GetAggegatedLayerAlpha(ref float alpha, Transform transform)
+        public static void GetAggregatedLayerAlpha(ref float alpha, Transform transform)
         {
             for (Transform t = transform; t != null; t = t.parent)
             {

@@ -63,7 +63,7 @@ namespace UIFramework {
 
         public virtual void ApplyModifiedColor(Color valueColor) {
             float imageAlpha = 1.0f;
-            UIHelpers.GetAggegatedLayerAlpha(ref imageAlpha, transform);
+            UIHelpers.GetAggregatedLayerAlpha(ref imageAlpha, transform);
 
             var colorToApply = new Color(valueColor.r, valueColor.g, valueColor.b, valueColor.a * imageAlpha);
             var image = GetComponent<Image>();

@@ -132,7 +132,7 @@ namespace UIFramework
         {
             float myLayerAlpha = 1.0f;
 
-            UIHelpers.GetAggegatedLayerAlpha(ref myLayerAlpha, this.transform);
+            UIHelpers.GetAggregatedLayerAlpha(ref myLayerAlpha, this.transform);
 
             Color colorToSetOnText = new Color(valueColor.r, valueColor.g, valueColor.b, valueColor.a * myLayerAlpha);
 

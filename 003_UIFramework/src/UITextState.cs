@@ -320,7 +320,7 @@ namespace UIFramework
             }
 
             float alphaLayerMulti = 1.0f;
-            UIHelpers.GetAggegatedLayerAlpha(ref alphaLayerMulti, StateOwner.transform);
+            UIHelpers.GetAggregatedLayerAlpha(ref alphaLayerMulti, StateOwner.transform);
             UnityEngine.Color newColor = Color.Value;
             newColor.a = ColorAlpha.Value;
             //Modify by alpha
