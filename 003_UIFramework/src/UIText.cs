@@ -67,13 +67,13 @@ namespace UIFramework
         public override void UpdateStateTransition(float timeStarted, float timeLength, UITransitionTypeId transitionType)
         {
             var settings = GetActiveState();
-            var mui = this.GetComponent<UIText>();
+            var uiText = this.GetComponent<UIText>();
             Color newColorValue = settings.Color.Value;
             newColorValue.a = settings.ColorAlpha.Value;
 
             Color currentValueColor = UITweening.GetValue(TransitionColor, newColorValue, transitionType, timeStarted, timeLength);
 
-            mui.ApplyModifiedColor(currentValueColor);
+            uiText.ApplyModifiedColor(currentValueColor);
         }
         
 
@@ -112,7 +112,7 @@ namespace UIFramework
         }
         public virtual void ApplyModifiedFontSize(int fontSize)
         {
-            GetComponent<UnityEngine.UI.Text>().fontSize = (int)fontSize;
+            GetComponent<UnityEngine.UI.Text>().fontSize = fontSize;
         }
         public virtual void ApplyModifiedLineSpacing(float lineSpace)
         {
@@ -132,10 +132,9 @@ namespace UIFramework
         {
             float myLayerAlpha = 1.0f;
 
-            UIHelpers.GetAggegatedLayerAlpha(ref myLayerAlpha, this.transform);
-            float alphaAggregate = myLayerAlpha;
+            UIHelpers.GetAggregatedLayerAlpha(ref myLayerAlpha, this.transform);
 
-            Color colorToSetOnText = new Color(valueColor.r, valueColor.g, valueColor.b, valueColor.a * alphaAggregate);
+            Color colorToSetOnText = new Color(valueColor.r, valueColor.g, valueColor.b, valueColor.a * myLayerAlpha);
 
             var text = GetComponent<UnityEngine.UI.Text>();
             if (text != null)

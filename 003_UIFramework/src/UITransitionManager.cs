@@ -85,9 +85,9 @@ namespace UIFramework
                 if ((TimeDelay <= 0f) || (TriggeredDelayedTransition == true))
                 {
 
-                    foreach (var uio in GetComponents<UIBaseStateOwner>())
+                    foreach (var owner in GetComponents<UIBaseStateOwner>())
                     {
-                        uio.UpdateStateTransition(TimeStarted + TimeDelay, TimeLength, TransitionType);
+                        owner.UpdateStateTransition(TimeStarted + TimeDelay, TimeLength, TransitionType);
                     }
 
                     if (IsFinished)
@@ -121,14 +121,14 @@ namespace UIFramework
         /// </param>
         public void TransitionTo(string newState)
         {
-            var dcc = (this.gameObject.GetComponent<UIStateManager>()) as UIStateManager;
-            UIMasterState toState = dcc.GetState(newState) as UIMasterState;
-            UIMasterState fromState = dcc.GetState(dcc.ActiveState) as UIMasterState;
+            var stateManager = this.gameObject.GetComponent<UIStateManager>();
+            UIMasterState toState = stateManager.GetState(newState);
+            UIMasterState fromState = stateManager.GetState(stateManager.ActiveState);
 
-            if (((object)toState) != ((object)fromState))
+            if (toState != fromState)
                 ChangeStateWithTransitionOrImmediately(this.gameObject, fromState.UniqueId, toState.UniqueId);
         }
-        public static void ChangeStateWithTransitionOrImmediately(GameObject gameObject, uint fromStateName, uint toStateName)
+        public static void ChangeStateWithTransitionOrImmediately(GameObject gameObject, uint fromStateId, uint toStateId)
         {
 
             UITransitionManager tmgr = gameObject.GetComponent<UITransitionManager>();
@@ -140,21 +140,21 @@ namespace UIFramework
             }
             if (tmgr == null)
             {
-                stateMgr.SetActiveState(stateMgr.GetState(toStateName).StateName, true, false);
+                stateMgr.SetActiveState(stateMgr.GetState(toStateId).StateName, true, false);
             }
             else
             {
-                UIStateTransition transition = tmgr.GetTransitionBetweenStates(fromStateName, toStateName);
+                UIStateTransition transition = tmgr.GetTransitionBetweenStates(fromStateId, toStateId);
                 if (transition == null)
                 {
-                    UIMasterState _toState = stateMgr.GetState(toStateName);
+                    UIMasterState _toState = stateMgr.GetState(toStateId);
                     if (_toState == null)
                     {
-                        _toState = stateMgr.GetState(toStateName);
+                        _toState = stateMgr.GetState(toStateId);
                     }
                     stateMgr.SetActiveState(_toState.StateName, true, false);
                 }
-                else if (((object)transition) == ((object)tmgr.ActiveTransition))
+                else if (transition == tmgr.ActiveTransition)
                 {
                     Debug.Log("Warning: " + gameObject.name + " is already transition to this state... no changes will be made.");
                 }
@@ -166,12 +166,12 @@ namespace UIFramework
                     tmgr.TimeDelay = transition.Delay.Value;
                     tmgr.TimeLength = transition.Length.Value;
                     tmgr.TransitionType = (UITransitionTypeId)transition.TransitionStyle.Value;
-                    tmgr.fromState = stateMgr.GetStateFromId(transition.From) as UIMasterState;
-                    tmgr.toState = stateMgr.GetStateFromId(transition.To) as UIMasterState;
+                    tmgr.fromState = stateMgr.GetStateFromId(transition.From);
+                    tmgr.toState = stateMgr.GetStateFromId(transition.To);
 
                     if (transition.Delay.Value == 0f)
                     {
-                        tmgr.StartTheTransition(fromStateName, toStateName);
+                        tmgr.StartTheTransition(fromStateId, toStateId);
                     }
                 }
             }
@@ -192,7 +192,7 @@ namespace UIFramework
                     }
                     else
                     {
-                        UITransitionManager.ChangeStateWithTransitionOrImmediately(stateMgr.StateManagedObjects[i].gameObject, fromStateName, toStateName);
+                        UITransitionManager.ChangeStateWithTransitionOrImmediately(stateMgr.StateManagedObjects[i].gameObject, fromStateId, toStateId);
                     }
                 }
             }
@@ -200,7 +200,7 @@ namespace UIFramework
 
 
 
-        void StartTheTransition(uint fromStateName, uint toStateName)
+        void StartTheTransition(uint fromStateId, uint toStateId)
         {
             var myOwners = GetComponents<UIBaseStateOwner>();
 
@@ -211,7 +211,7 @@ namespace UIFramework
             }
 
             // Update states to new final values.
-            StateManager.SetActiveState(StateManager.GetState(toStateName).StateName, false, false);
+            StateManager.SetActiveState(StateManager.GetState(toStateId).StateName, false, false);
 
             for (int i = 0; i < myOwners.Length; i++)
             {
